@@ -1,0 +1,16 @@
+using System.Net.NetworkInformation;
+using System.Security.Cryptography;
+using Ixvevo.PrintScanDoctor;
+using HPUnifiedIODotNET;
+
+namespace ElnoNia.DeviceDiscovery.USB
+{
+    /// <summary>
+    /// Pairs a device path with its descriptive string.
+    /// </summary>
+    internal class GARDENO
+    {
+        public string DevicePath { get; set; }
+        public string DeviceString { get; set; }
+    }
+}
