@@ -20,12 +20,94 @@ using Newtonsoft.Json;
 using Microsoft.CSharp;
 using System.CodeDom.Compiler;
 using System.Net.Http;
-using PrintScanDoctor;
 
 namespace ElnoNia
 
 {
     #region "Embeded Signature Classes"
+
+    // WINTRUST_FILE_INFO: the file whose embedded signature WinVerifyTrust checks.
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    internal class WinTrustFileInfo
+    {
+        // size of the structure
+        private UInt32 StructSize = (UInt32)Marshal.SizeOf(typeof(WinTrustFileInfo));
+        // path of the file being checked
+        private IntPtr pszFilePath;
+        // optional, an open handle to the file
+        private IntPtr hFile = IntPtr.Zero;
+        // optional, the subject type of the file
+        private IntPtr pgKnownSubject = IntPtr.Zero;
+
+        public WinTrustFileInfo(String _filePath)
+        {
+            pszFilePath = Marshal.StringToCoTaskMemUni(_filePath);
+        }
+
+        public void Dispose()
+        {
+            if (pszFilePath != IntPtr.Zero)
+            {
+                Marshal.FreeCoTaskMem(pszFilePath);
+                pszFilePath = IntPtr.Zero;
+            }
+        }
+    }
+
+    enum WinTrustDataUIChoice : uint
+    {
+        All = 1,
+        None = 2,
+        NoBad = 3,
+        NoGood = 4
+    }
+
+    enum WinTrustDataRevocationChecks : uint
+    {
+        None = 0,
+        WholeChain = 1
+    }
+
+    enum WinTrustDataChoice : uint
+    {
+        File = 1,
+        Catalog = 2,
+        Blob = 3,
+        Signer = 4,
+        Certificate = 5
+    }
+
+    enum WinTrustDataStateAction : uint
+    {
+        Ignore = 0,
+        Verify = 1,
+        Close = 2
+    }
+
+    [Flags]
+    enum WinTrustDataProvFlags : uint
+    {
+        RevocationCheckNone = 0x00000010,
+        RevocationCheckEndCert = 0x00000020,
+        RevocationCheckChain = 0x00000040
+    }
+
+    enum WinTrustDataUIContext : uint
+    {
+        Execute = 0,
+        Install = 1
+    }
+
+    // The HRESULT WinVerifyTrust returns; anything but Success means the file is not trusted.
+    enum WinVerifyTrustResult : uint
+    {
+        Success = 0,
+        ProviderUnknown = 0x800b0001,
+        ActionUnknown = 0x800b0002,
+        SubjectFormUnknown = 0x800b0003,
+        SubjectNotTrusted = 0x800b0004,
+        FileNotSigned = 0x800B0100
+    }
 
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     internal class WinTrustData

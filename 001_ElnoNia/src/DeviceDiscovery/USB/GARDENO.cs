@@ -1,7 +1,6 @@
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using Ixvevo.PrintScanDoctor;
-using HPUnifiedIODotNET;
 
 namespace ElnoNia.DeviceDiscovery.USB
 {
