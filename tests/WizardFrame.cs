@@ -1,8 +1,11 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using ElnoNia;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests
 {
@@ -29,6 +32,49 @@ namespace Tests
         public static void Settle()
         {
             Invoke(() => { Application.DoEvents(); return 0; });
+        }
+
+        /// <summary>A control of the frame by its path of names, e.g. "pnlBreadcrumbs", "pbHome".</summary>
+        public static Control Find(params string[] names)
+        {
+            return Invoke(() => names.Aggregate((Control)Frame, (parent, name) => parent.Controls[name]));
+        }
+
+        /// <summary>Raises the control's Click (or another On* event) on the UI thread.</summary>
+        public static void Raise(Control control, string onEvent = "OnClick", EventArgs args = null)
+        {
+            Invoke(() => control.GetType().GetMethod(onEvent, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { args ?? EventArgs.Empty }));
+        }
+
+        /// <summary>
+        /// Starts the action on the UI thread without waiting, hands each modal form it raises in
+        /// turn to the next step (run on the UI thread), and waits for the action to end.
+        /// Returns the captions of the forms met.
+        /// </summary>
+        public static string[] Respond(Action action, params Action<Form>[] steps)
+        {
+            IAsyncResult done = Frame.BeginInvoke(action);
+            var captions = new System.Collections.Generic.List<string>();
+            Form last = null;
+            for (int i = 0; i < 100 && captions.Count < steps.Length && !done.IsCompleted; i++)
+            {
+                Form box = Invoke(() => Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && f != last));
+                if (box == null)
+                {
+                    Thread.Sleep(100);
+                    continue;
+                }
+                captions.Add(Invoke(() => { string caption = box.Text; steps[captions.Count](box); return caption; }));
+                last = box;
+            }
+            Frame.EndInvoke(done);
+            return captions.ToArray();
+        }
+
+        /// <summary>Respond with one step that closes a message box with the given answer.</summary>
+        public static string Answer(Action action, DialogResult answer)
+        {
+            return Respond(action, box => box.DialogResult = answer).FirstOrDefault();
         }
 
         private static Form Start()
