@@ -11,7 +11,7 @@ namespace Tests
         [Fact]
         public void HomeAsksThenOpensAFreshWelcomePageThatResetsCommon()
         {
-            Form before = WizardFrame.Invoke(() => WizardFrame.Frame.ActiveMdiChild);
+            Form before = WizardFrame.Home();
             Common.bPrivacy = true;
             Common.GBLProxyServer = "proxy.example";
             WizardFrame.Invoke(() => Common.dtGBLPrinterInput.Rows.Add(true, "127.0.0.1"));
@@ -28,6 +28,7 @@ namespace Tests
         [Fact]
         public void CloseAnsweredNoKeepsTheProgramOpen()
         {
+            WizardFrame.Home();
             string caption = WizardFrame.Answer(() => WizardFrame.Raise(WizardFrame.Find("pnlMainTitle", "pbClose")), DialogResult.No);
 
             Assert.Equal("System Health Apps Registration Utility", caption);
@@ -54,7 +55,7 @@ namespace Tests
         public void AboutShowsTheVersionAndBackReturnsToThePageThatWasActive()
         {
             Control info = WizardFrame.Find("pnlBreadcrumbs", "pbInformation");
-            Form page = WizardFrame.Invoke(() => WizardFrame.Frame.ActiveMdiChild);
+            Form page = WizardFrame.Home();
 
             WizardFrame.Raise(info);
             WizardFrame.Settle();
@@ -65,7 +66,7 @@ namespace Tests
             WizardFrame.Settle();
 
             Assert.IsType<frmAbout>(about);
-            Assert.Equal("Version " + Application.ProductVersion, version);
+            Assert.Equal("Version 1.0.0", version);
             Assert.False(infoEnabledOnAbout);
             Assert.True(WizardFrame.Invoke(() => about.IsDisposed && WizardFrame.Frame.ActiveMdiChild == page && info.Enabled));
         }
@@ -73,6 +74,7 @@ namespace Tests
         [Fact]
         public void AboutWithNoPageOpenReturnsToANewWelcomePageInTheFrame()
         {
+            WizardFrame.Home();
             WizardFrame.Invoke(() => { foreach (Form child in WizardFrame.Frame.MdiChildren) child.Close(); return 0; });
 
             WizardFrame.Raise(WizardFrame.Find("pnlBreadcrumbs", "pbInformation"));

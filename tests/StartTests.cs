@@ -12,14 +12,9 @@ namespace Tests
         [Fact]
         public void ProgramOpensTheTranslatedWelcomePage()
         {
-            string[] seen = WizardFrame.Invoke(() => new[]
-            {
-                WizardFrame.Frame.ActiveMdiChild.GetType().Name,
-                WizardFrame.Frame.Text,
-                WizardFrame.Frame.ActiveMdiChild.Controls["lblTitle"].Text,
-            });
+            Assert.NotNull(WizardFrame.Frame);
 
-            Assert.Equal(new[] { "frmWelcome", "System Health Apps Registration Utility", "Welcome to the Contoso System Health Apps Registration Utility." }, seen);
+            Assert.Equal(new[] { "frmWelcome", "System Health Apps Registration Utility", "Welcome to the Contoso System Health Apps Registration Utility." }, WizardFrame.StartPage);
         }
 
         [Fact]

@@ -23,6 +23,16 @@ namespace Tests
             get { return frame.Value; }
         }
 
+        /// <summary>Type, frame title and page title of the page the program opened at start.</summary>
+        public static string[] StartPage { get; private set; }
+
+        /// <summary>Home, answered Yes: every page closes and a fresh welcome page opens.</summary>
+        public static Form Home()
+        {
+            Answer(() => Raise(Find("pnlBreadcrumbs", "pbHome")), DialogResult.Yes);
+            return Invoke(() => Frame.ActiveMdiChild);
+        }
+
         public static T Invoke<T>(Func<T> func)
         {
             return (T)Frame.Invoke(func);
@@ -88,6 +98,7 @@ namespace Tests
                 Form main = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is MDIMain);
                 if (main != null && main.IsHandleCreated && main.ActiveMdiChild != null)
                 {
+                    StartPage = (string[])main.Invoke((Func<string[]>)(() => new[] { main.ActiveMdiChild.GetType().Name, main.Text, main.ActiveMdiChild.Controls["lblTitle"].Text }));
                     return main;
                 }
                 Thread.Sleep(100);
