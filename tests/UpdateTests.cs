@@ -16,6 +16,8 @@ namespace Tests
         /// <summary>Publishes version.txt and ElnoNia.Setup.exe on the address tests/App.config names.</summary>
         private static HttpListener Publish(string version)
         {
+            // The frame starts (and checks once on its own) before anything is published.
+            WizardFrame.Settle();
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:8781/");
             listener.Start();

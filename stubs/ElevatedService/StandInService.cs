@@ -18,6 +18,8 @@ namespace ElevatedService
         private const int FunctionNotFound = 8001;
         private const int ParameterMissing = 8003;
         private const int NotFound = 8004;
+        private const int ElevationDeclined = 8005;
+        private const int ElevationTimeout = 8006;
 
         private const ulong Running = 4;
         private const ulong Stopped = 1;
@@ -48,7 +50,7 @@ namespace ElevatedService
         {
             ["WindowsNTService"] = new Dictionary<uint, Func<JObject, JObject, JToken>>
             {
-                [2] = (m, r) => StartService(Service(m, r)),
+                [2] = (m, r) => StartService(m, Service(m, r)),
                 [4] = (m, r) => { Service(m, r)["state"] = Stopped; return true; },
                 [8] = (m, r) => (ulong)Service(m, r)["state"],
                 [16] = (m, r) => (ulong)Service(m, r)["startupType"],
@@ -118,9 +120,15 @@ namespace ElevatedService
             return machine.List("services").Find("name", name) ?? throw new ServiceError(NotFound, name);
         }
 
-        /// <summary>A disabled service does not start.</summary>
-        private static bool StartService(JObject service)
+        /// <summary>A disabled service does not start. Starting the elevated service asks the user
+        /// to elevate: the machine's elevationAnswer is Accepted, Declined or Timeout.</summary>
+        private static bool StartService(JObject machine, JObject service)
         {
+            string answer = (string)machine["elevatedService"]?["elevationAnswer"] ?? "Accepted";
+            if ((string)service["name"] == (string)machine["elevatedService"]?["name"] && answer != "Accepted")
+            {
+                throw new ServiceError(answer == "Timeout" ? ElevationTimeout : ElevationDeclined, service["name"]);
+            }
             if ((ulong)service["startupType"] == Disabled)
             {
                 return false;

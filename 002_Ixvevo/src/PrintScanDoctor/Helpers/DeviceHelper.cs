@@ -7,7 +7,6 @@ using System.Linq;
 
 namespace Ixvevo.PrintScanDoctor.Helpers
 {
-    using static StringHelper;
 
     internal static class DeviceHelper
     {
@@ -49,7 +48,7 @@ namespace Ixvevo.PrintScanDoctor.Helpers
         internal static List<HPDevice> DiscoverWSDPrinters(List<HPDevice> hpDeviceList)
         {
             LoggerUtil.LogEntry();
-            WsdDeviceProvider wsdDeviceProvider = new WsdDeviceProvider();
+            WsdDeviceProvider wsdDeviceProvider = new WsdDeviceProvider(null);
             var wsdDevices = wsdDeviceProvider.GetDiscoveredPrintersList();
             foreach (var wsdDevice in wsdDevices ?? Enumerable.Empty<Device>())
             {

@@ -1,6 +1,4 @@
 using Ixvevo.PrintScanDoctor.Enums;
-using Ixvevo.PrintScanDoctor.Issues.Mopria;
-using Ixvevo.PrintScanDoctor.Issues.Scan;
 using Ixvevo.PrintScanDoctor.Issues.Utils;
 using System;
 using System.Collections.Generic;
@@ -10,7 +8,6 @@ using System.Threading.Tasks;
 
 namespace Ixvevo.PrintScanDoctor.Helpers
 {
-    using static StringHelper;
 
     internal static class DiagnosticsHelper
     {

@@ -5,7 +5,6 @@ using Ixvevo.PrintScanDoctor.Enums;
 using Ixvevo.PrintScanDoctor.Issues.Utils;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Ixvevo.PrintScanDoctor.PrintScanDoctorConstants;
 using System.Security.Permissions;
 
 namespace Ixvevo.PrintScanDoctor.Helpers

@@ -3,7 +3,7 @@ namespace Ixvevo.PrintScanDoctor.Issues
 	using System;
 	using System.Collections.Generic;
 	using Enums;
-	using PrintScanDoctor.Issues.Utils;
+	using Ixvevo.PrintScanDoctor.Issues.Utils;
     using Ixvevo.PrintScanDoctor.Issues.Shared;
 
     /// <summary>

@@ -78,7 +78,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             {
                 // The model number is taken in capitals with special characters kept, so it is
                 // compared in that form.
-                String modelNumber = CommonUtil.ExtractModelNumber(dd.ModelName, removeSpecialChar: false, allCharactersInCaps: true);
+                String modelNumber = CommonUtil.ExtractModelNumber(dd.ModelName, excludeAlphaChars: false).ToUpper();
                 if (CommonUtil.IsModelMatchingWithPrintQueueData(queueData, modelNumber))
                 {
                     LoggerUtil.LogInfo("Device Model number matches with print queue. modelNumber=" + modelNumber + ", QueueName=" + queueData.QueueName);

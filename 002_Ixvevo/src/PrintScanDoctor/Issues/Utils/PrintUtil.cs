@@ -1,7 +1,5 @@
 using Ixvevo.Bridge.Client.SDKs.PsdrSDK;
 using Ixvevo.PrintScanDoctor.Helpers;
-using Ixvevo.PrintScanDoctor.Properties;
-using Ixvevo.PrintScanDoctor.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -8,8 +8,6 @@ using System.IO.Compression;
 using System.Xml.Linq;
 using Windows.Web.Http;
 using Windows.Storage;
-using Windows.Networking;
-using Windows.Networking.Connectivity;
 using Windows.Storage.Streams;
 using Windows.Web.Http.Filters;
 using Ixvevo.PrintScanDoctor.Helpers;

@@ -1,4 +1,3 @@
-using Ixvevo.PrintScanDoctor.Common;
 using Ixvevo.PrintScanDoctor.Enums;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Xml.Linq;
-using static Ixvevo.PrintScanDoctor.Logging.LoggerUtil;
+using static Ixvevo.PrintScanDoctor.Issues.Utils.LoggerUtil;
 
 namespace Ixvevo.PrintScanDoctor.Issues.Utils
 {

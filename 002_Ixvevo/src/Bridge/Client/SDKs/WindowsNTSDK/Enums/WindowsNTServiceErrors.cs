@@ -13,6 +13,8 @@ namespace Ixvevo.Bridge.Client.SDKs.WindowsNTSDK.Enums
         public static int InternalError = ErrorParser.ServiceApplicationErrorCode(2);
         public static int ServiceNameNullError = ErrorParser.ServiceApplicationErrorCode(3);
         public static int ServiceNotFoundError = ErrorParser.ServiceApplicationErrorCode(4);
+        public static int ElevationDeclinedError = ErrorParser.ServiceApplicationErrorCode(5);
+        public static int ElevationTimeoutError = ErrorParser.ServiceApplicationErrorCode(6);
 
         /// <summary>
         /// Error messages keyed by error code.
@@ -22,7 +24,9 @@ namespace Ixvevo.Bridge.Client.SDKs.WindowsNTSDK.Enums
             { FunctionNotFoundError, "function is not supported" },
             { InternalError, "internal service error" },
             { ServiceNameNullError, "unable to do operation with null service name" },
-            { ServiceNotFoundError, "unable to do operation service {0} doesn't exist" }
+            { ServiceNotFoundError, "unable to do operation service {0} doesn't exist" },
+            { ElevationDeclinedError, "unable to start service {0}: the user declined to elevate" },
+            { ElevationTimeoutError, "unable to start service {0}: the elevation prompt timed out" }
         };
     }
 }
