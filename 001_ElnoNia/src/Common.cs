@@ -161,7 +161,8 @@ namespace ElnoNia
 
     public class DeviceProxy : IDisposable
     {
-        public static HttpClient m_SnmpOverHttpClient = new HttpClient();
+        // Devices answer HTTPS with self-signed certificates, which DeviceConfig says to accept.
+        public static HttpClient m_SnmpOverHttpClient = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) => uio.DeviceConfig.IGNORE_CERTIFICATE_VALIDATION || errors == System.Net.Security.SslPolicyErrors.None });
         private static string m_SnmpOverHttpsUrl = @"https://{0}/snmp";
         private static string m_ProxyPortSnmpObjectIdentifier = "1.3.6.1.4.1.11.2.4.3.18.13.0";
         private static string m_ProxyServerSnmpObjectIdentifier = "1.3.6.1.4.1.11.2.4.3.18.12.0";
