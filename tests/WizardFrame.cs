@@ -77,6 +77,10 @@ namespace Tests
                 captions.Add(Invoke(() => { string caption = box.Text; steps[captions.Count](box); return caption; }));
                 last = box;
             }
+            if (!done.AsyncWaitHandle.WaitOne(30000))
+            {
+                throw new TimeoutException("a dialog stayed open: " + string.Join(", ", captions));
+            }
             Frame.EndInvoke(done);
             return captions.ToArray();
         }

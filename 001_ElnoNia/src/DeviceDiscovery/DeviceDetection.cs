@@ -139,8 +139,8 @@ namespace ElnoNia.DeviceDiscovery
                         // registering.
                         dr[3] = new NetworkCredential("", "").SecurePassword; //Passsord
                         dr[4] = hpDevice.ModelName;   //Printer Model name
-                        dr[5] = "";                   //Serial number
-                        dr[6] = "";                    //Asset number
+                        dr[5] = "";                   //Status
+                        dr[6] = "";                    //Reason
                         Common.dtGBLPrinterInput.Rows.Add(dr);
                     }
                 }
