@@ -19,6 +19,7 @@ namespace ElevatedService
         private const int ParameterMissing = 8003;
         private const int NotFound = 8004;
         private const int ElevationDeclined = 8005;
+        private const int TaskNotFound = 8005;
         private const int ElevationTimeout = 8006;
 
         private const ulong Running = 4;
@@ -291,7 +292,7 @@ namespace ElevatedService
         private static JObject Task(JObject machine, JObject request)
         {
             string uri = Required(request, "taskUri");
-            return machine.List("tasks").Find("taskUri", uri) ?? throw new ServiceError(NotFound, uri);
+            return machine.List("tasks").Find("taskUri", uri) ?? throw new ServiceError(TaskNotFound, uri);
         }
 
         private static Dictionary<uint, Func<JObject, JObject, JToken>> PsdrCommands()
@@ -437,7 +438,8 @@ namespace ElevatedService
                 {
                     JObject task = m.List("tasks").Find("taskUri", Required(r, "taskUri"));
                     var updated = (JObject)r.DeepClone();
-                    updated["TaskRegisteredTime"] = task?["TaskRegisteredTime"] ?? DateTime.Now.ToString("s");
+                    updated["TaskRegisteredTime"] = task?["TaskRegisteredTime"] ?? DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                    updated["registeredByService"] = true;
                     updated["LastRunTime"] = task?["LastRunTime"] ?? "";
                     task?.Remove();
                     m.List("tasks").Add(updated);
@@ -458,10 +460,9 @@ namespace ElevatedService
                 ["IsAppInstalled"] = (m, r) => m.List("installedApps").Any(a => string.Equals((string)a, Required(r, "appFamilyName"), StringComparison.OrdinalIgnoreCase)),
                 ["UnInstallNTServiceAndMonitor"] = (m, r) =>
                 {
-                    JObject service = (JObject)m["elevatedService"] ?? new JObject();
-                    m.List("services").Find("name", (string)service["name"])?.Remove();
-                    string folder = service["monitorTaskFolder"] + "\\";
-                    m.List("tasks").OfType<JObject>().Where(t => ((string)t["taskUri"]).StartsWith(folder, StringComparison.OrdinalIgnoreCase)).ToList().ForEach(t => t.Remove());
+                    // The service goes, with every task it registered.
+                    m.List("services").Find("name", (string)m["elevatedService"]?["name"])?.Remove();
+                    m.List("tasks").OfType<JObject>().Where(t => (bool?)t["registeredByService"] == true).ToList().ForEach(t => t.Remove());
                     return true;
                 },
                 ["GetWMIPropertyValue"] = (m, r) => (string)m["wmi"]?[Required(r, "wmiQuery")]?[Required(r, "propertyValue")] ?? "",
@@ -477,6 +478,8 @@ namespace ElevatedService
                     return true;
                 },
             };
+            // Functions only ExecuteRunCommandFunction reaches.
+            byName["GetWirelessPassphrase"] = (m, r) => (string)m["wifi"]?["passphrase"] ?? "";
             byName["ExecuteRunCommandFunction"] = (m, r) =>
             {
                 string name = Required(r, "functionName");
@@ -485,7 +488,8 @@ namespace ElevatedService
                 {
                     throw new ServiceError(FunctionNotFound, name);
                 }
-                return function(m, JObject.Parse((string)r["parameters"] ?? "{}"))?.ToString(Newtonsoft.Json.Formatting.None);
+                JToken result = function(m, JObject.Parse((string)r["parameters"] ?? "{}"));
+                return result?.Type == JTokenType.String ? result : result?.ToString(Newtonsoft.Json.Formatting.None);
             };
 
             // The command codes PsdrHelper sends, in its order.

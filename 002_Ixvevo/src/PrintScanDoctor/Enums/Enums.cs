@@ -34,7 +34,7 @@ namespace Ixvevo.PrintScanDoctor.Enums
 
     public enum PsdrGetTaskPropertiesResult { Success, DiagnosticsNotSupported, UserDeclinedUAC, OperationTimedout, FailedInternalError }
 
-    public enum PsdrCreateOrUpdateTaskResult { Success, DiagnosticsNotSupported, InternalError }
+    public enum PsdrCreateOrUpdateTaskResult { Success, DiagnosticsNotSupported, InternalError, UserDeclinedUAC, OperationTimedout }
 
     public enum PsdrTaskOperation { Create, Unregister, GetTaskProperties }
 

@@ -4,8 +4,9 @@ using Ixvevo.PrintScanDoctor.Issues.Shared;
 namespace Ixvevo.PrintScanDoctor.Enums
 {
     /// <summary>
-    /// The result and message of a call. Every result enum has FailedInternalError, UserDeclinedUAC
-    /// and OperationTimedout, which an exception and the elevation answer map to.
+    /// The result and message of a call. Every result enum has FailedInternalError (or
+    /// InternalError), UserDeclinedUAC and OperationTimedout, which an exception and the elevation
+    /// answer map to.
     /// </summary>
     public abstract class PsdrResponse<TResult> where TResult : struct
     {
@@ -37,7 +38,7 @@ namespace Ixvevo.PrintScanDoctor.Enums
 
         private static TResult ResultNamed(string name)
         {
-            return (TResult)Enum.Parse(typeof(TResult), name);
+            return (TResult)Enum.Parse(typeof(TResult), Enum.IsDefined(typeof(TResult), name) ? name : name.Replace("Failed", ""));
         }
     }
 

@@ -21,11 +21,14 @@ namespace Ixvevo.PrintScanDoctor.Helpers
 
         private static UacResponse lastUacResponse = UacResponse.Accepted;
 
-        /// <summary>Diagnostics run where the elevated service is installed.</summary>
+        /// <summary>Diagnostics run where the elevated service is installed and no older than
+        /// this library (major and minor version).</summary>
         internal static bool CanRunDiagnostics()
         {
             LoggerUtil.LogEntry();
-            bool canRun = TryGetServiceStatus(out _);
+            Version library = Assembly.GetExecutingAssembly().GetName().Version;
+            bool canRun = TryGetServiceStatus(out _) && Version.TryParse(GetNTServiceVersion(), out Version service)
+                && service >= new Version(library.Major, library.Minor);
             LoggerUtil.LogExit($"canRun={canRun}");
             return canRun;
         }

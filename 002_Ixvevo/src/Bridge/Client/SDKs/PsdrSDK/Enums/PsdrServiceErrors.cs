@@ -13,6 +13,7 @@ namespace Ixvevo.Bridge.Client.SDKs.PsdrSDK.Enums
         public static int InternalError = ErrorParser.ServiceApplicationErrorCode(2);
         public static int ParameterMissingError = ErrorParser.ServiceApplicationErrorCode(3);
         public static int PrintQueueNotFoundError = ErrorParser.ServiceApplicationErrorCode(4);
+        public static int TaskNotFoundError = ErrorParser.ServiceApplicationErrorCode(5);
 
         /// <summary>
         /// Error messages keyed by error code.
@@ -22,7 +23,8 @@ namespace Ixvevo.Bridge.Client.SDKs.PsdrSDK.Enums
             { FunctionNotFoundError, "function {0} is not supported" },
             { InternalError, "internal service error" },
             { ParameterMissingError, "parameter {0} must be specified" },
-            { PrintQueueNotFoundError, "unable to do operation print queue {0} doesn't exist" }
+            { PrintQueueNotFoundError, "unable to do operation print queue {0} doesn't exist" },
+            { TaskNotFoundError, "unable to do operation task {0} doesn't exist" }
         };
     }
 }
