@@ -70,11 +70,13 @@ namespace Tests
         public void DeviceIsDisabledAndEnabledAgain()
         {
             var disabled = DeviceHelper.DisableAsync(@"USB\VID_03F0", "usb").Result;
+            var statusDisabled = DeviceHelper.GetStatusAsync(@"USB\VID_03F0", "usb").Result;
             var enabled = DeviceHelper.EnableAsync(@"USB\VID_03F0", "usb").Result;
             var missing = DeviceHelper.GetStatusAsync(@"USB\VID_0000", "usb").Result;
 
-            Assert.Equal(@"Status: 25183242, Problem: 22", (string)disabled["resultStrings"][1]);
-            Assert.Equal(@"Status: 25182218, Problem: 0", (string)enabled["resultStrings"][1]);
+            Assert.Equal(@"USB\VID_03F0\1: Disabled", (string)disabled["resultStrings"][0]);
+            Assert.Equal(@"Status: 25183242, Problem: 22", (string)statusDisabled["resultStrings"][1]);
+            Assert.Equal(@"USB\VID_03F0\1: Enabled", (string)enabled["resultStrings"][0]);
             Assert.Equal(2, (int)missing["resultStatus"]);
         }
 

@@ -12,22 +12,27 @@ namespace Tests
     {
         private readonly Process process;
 
-        public StandInPrinter(string description)
+        /// <summary>On a free port of 127.0.0.1, or on the address and port given (address
+        /// "127.0.0.x" and port 443 keep the address a plain IP, as LEDM and WSD paths need).</summary>
+        public StandInPrinter(string description, string address = "127.0.0.1", int port = 0)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            string file = Path.Combine(Path.GetTempPath(), "printer-" + port + ".json");
+            if (port == 0)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+            }
+            string file = Path.Combine(Path.GetTempPath(), "printer-" + address + "-" + port + ".json");
             File.WriteAllText(file, description.Replace('\'', '"'));
             string script = Path.Combine(Path.GetDirectoryName(typeof(StandInPrinter).Assembly.Location), "../../../../stubs/printer/printer.py");
-            process = Process.Start(new ProcessStartInfo("python3", $"\"{script}\" --address 127.0.0.1 --port {port} --description \"{file}\"")
+            process = Process.Start(new ProcessStartInfo("python3", $"\"{script}\" --address {address} --port {port} --description \"{file}\"")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             });
             process.StandardOutput.ReadLine();
-            Address = "127.0.0.1:" + port;
+            Address = port == 443 ? address : address + ":" + port;
         }
 
         public string Address { get; }

@@ -65,14 +65,14 @@ namespace ElevatedService
                 [8] = (m, r) => Key(m, KeyPath(r), false),
                 [16] = (m, r) => WriteValue(m, r),
                 [32] = (m, r) => DeleteKey(m, KeyPath(r)),
-                [64] = (m, r) => Key(m, KeyPath(r), false).Remove((string)r["regKeyValueName"]),
+                [64] = (m, r) => Key(m, KeyPath(r), true).Remove((string)r["regKeyValueName"]),
                 [128] = (m, r) => SubKeys(m, KeyPath(r)),
             },
             ["DeviceService"] = new Dictionary<uint, Func<JObject, JObject, JToken>>
             {
-                [2] = (m, r) => DeviceStatus(Devices(m, r), d => { d["status"] = (int)d["status"] | DeviceHasProblem; d["problem"] = ProblemDisabled; }),
-                [4] = (m, r) => DeviceStatus(Devices(m, r), d => { d["status"] = (int)d["status"] & ~DeviceHasProblem; d["problem"] = 0; }),
-                [8] = (m, r) => DeviceStatus(Devices(m, r), d => { }),
+                [2] = (m, r) => DeviceResult(Devices(m, r), d => { d["status"] = (int)d["status"] | DeviceHasProblem; d["problem"] = ProblemDisabled; return "Disabled"; }),
+                [4] = (m, r) => DeviceResult(Devices(m, r), d => { d["status"] = (int)d["status"] & ~DeviceHasProblem; d["problem"] = 0; return "Enabled"; }),
+                [8] = (m, r) => DeviceResult(Devices(m, r), d => $"{d["name"]}\nStatus: {d["status"]}, Problem: {d["problem"]}"),
             },
             ["PsdrService"] = PsdrCommands(),
         };
@@ -147,10 +147,39 @@ namespace ElevatedService
             return Required(request, "keyPath").TrimEnd('\\');
         }
 
+        private const string PrintersKey = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Print\Printers\";
+        private const string TcpIpPortsKey = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Print\Monitors\Standard TCP/IP Port\Ports\";
+
+        private static JObject StringValue(JToken data)
+        {
+            return new JObject { ["dataType"] = 1, ["valueData"] = data };
+        }
+
+        /// <summary>The registry as Windows shows it: each print queue's and Standard TCP/IP port's
+        /// key made from its entry, and the machine's own keys, whose values win.</summary>
+        private static JObject RegistryView(JObject machine)
+        {
+            var view = new JObject();
+            foreach (JObject queue in machine.List("printQueues"))
+            {
+                view[PrintersKey + queue["name"]] = new JObject { ["Port"] = StringValue(queue["portName"]), ["Printer Driver"] = StringValue(queue["driverName"]) };
+            }
+            foreach (JObject port in machine.List("ports").OfType<JObject>().Where(p => (string)p["description"] == "Standard TCP/IP Port"))
+            {
+                view[TcpIpPortsKey + port["name"]] = new JObject { ["HostName"] = StringValue(port["hostAddress"]) };
+            }
+            foreach (JProperty key in ((JObject)(machine["registry"] ?? (machine["registry"] = new JObject()))).Properties())
+            {
+                JProperty derived = view.Properties().FirstOrDefault(p => p.Name.Equals(key.Name, StringComparison.OrdinalIgnoreCase));
+                var values = (JObject)(derived?.Value ?? (view[key.Name] = new JObject()));
+                values.Merge(key.Value);
+            }
+            return view;
+        }
+
         private static IEnumerable<JProperty> KeysUnder(JObject machine, string path)
         {
-            return ((JObject)(machine["registry"] ?? (machine["registry"] = new JObject()))).Properties()
-                .Where(p => p.Name.StartsWith(path + "\\", StringComparison.OrdinalIgnoreCase));
+            return RegistryView(machine).Properties().Where(p => p.Name.StartsWith(path + "\\", StringComparison.OrdinalIgnoreCase));
         }
 
         private static bool KeyExists(JObject machine, string path)
@@ -158,11 +187,14 @@ namespace ElevatedService
             return Key(machine, path, null) != null || KeysUnder(machine, path).Any();
         }
 
-        /// <summary>The key's values; a missing key is made when create is true, is an error when
-        /// false and gives null when null.</summary>
+        /// <summary>
+        /// The key's values. create true: the machine's own key, made when missing, to write to.
+        /// Otherwise the key as Windows shows it; a missing key is an error when create is false and
+        /// gives null when null.
+        /// </summary>
         private static JObject Key(JObject machine, string path, bool? create)
         {
-            var registry = (JObject)(machine["registry"] ?? (machine["registry"] = new JObject()));
+            JObject registry = create == true ? (JObject)(machine["registry"] ?? (machine["registry"] = new JObject())) : RegistryView(machine);
             JProperty key = registry.Properties().FirstOrDefault(p => p.Name.Equals(path, StringComparison.OrdinalIgnoreCase));
             if (key != null)
             {
@@ -188,14 +220,16 @@ namespace ElevatedService
             return true;
         }
 
+        /// <summary>Deletes the machine's own key and its sub-keys.</summary>
         private static bool DeleteKey(JObject machine, string path)
         {
             Key(machine, path, false);
-            foreach (JProperty key in KeysUnder(machine, path).ToList())
+            var registry = (JObject)machine["registry"];
+            foreach (JProperty key in registry.Properties().Where(p => p.Name.Equals(path, StringComparison.OrdinalIgnoreCase)
+                || p.Name.StartsWith(path + "\\", StringComparison.OrdinalIgnoreCase)).ToList())
             {
                 key.Remove();
             }
-            ((JObject)machine["registry"]).Remove(((JObject)machine["registry"]).Properties().First(p => p.Name.Equals(path, StringComparison.OrdinalIgnoreCase)).Name);
             return true;
         }
 
@@ -232,16 +266,18 @@ namespace ElevatedService
                 && (string.IsNullOrEmpty(deviceClass) || string.Equals((string)d["deviceClass"], deviceClass, StringComparison.OrdinalIgnoreCase))).ToList();
         }
 
-        /// <summary>Applies the change to each device, then reports each as "instance: name" and
-        /// "Status: n, Problem: n"; resultStatus 2 when no device matched.</summary>
-        private static JObject DeviceStatus(List<JObject> devices, Action<JObject> change)
+        /// <summary>Runs the command on each device and reports "instance: outcome" lines (for
+        /// status, "instance: name" then "Status: n, Problem: n"); resultStatus 2 when no device
+        /// matched.</summary>
+        private static JObject DeviceResult(List<JObject> devices, Func<JObject, string> command)
         {
             var lines = new JArray();
             foreach (JObject device in devices)
             {
-                change(device);
-                lines.Add($"{device["instanceId"]}: {device["name"]}");
-                lines.Add($"Status: {device["status"]}, Problem: {device["problem"]}");
+                foreach (string line in $"{device["instanceId"]}: {command(device)}".Split('\n'))
+                {
+                    lines.Add(line);
+                }
             }
             return new JObject { ["resultStatus"] = devices.Count == 0 ? 2 : 0, ["resultStrings"] = lines };
         }

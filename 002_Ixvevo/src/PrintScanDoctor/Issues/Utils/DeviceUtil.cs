@@ -183,7 +183,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
         public static bool EnsurePrinterDeviceNodeisEnabled(DiagnosticsData diagnosticsData, out DeviceStatus devNodeCurrentStatus)
         {
-            devNodeCurrentStatus = DeviceStatus.NoProblem;
+            devNodeCurrentStatus = DeviceStatus.DeviceInstanceNotDisabled;
             PrintQueue printQueue = diagnosticsData.PrintQueueData;
             bool deviceNodeEnabled = false;
 
@@ -220,7 +220,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
         public static bool EnsureUSBDeviceNodeisEnabled(DiagnosticsData diagnosticsData, out DeviceStatus devNodeCurrentStatus)
         {
-            devNodeCurrentStatus = DeviceStatus.NoProblem;
+            devNodeCurrentStatus = DeviceStatus.DeviceInstanceNotDisabled;
             PrintQueue printQueue = diagnosticsData.PrintQueueData;
             bool deviceNodeEnabled = false;
 
