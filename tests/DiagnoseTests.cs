@@ -19,7 +19,8 @@ namespace Tests
         /// </summary>
         private const string Machine = @"{
   'elevatedService': { 'name': 'PsdrElevatedService', 'version': '1.4.0.0', 'elevationAnswer': 'Accepted' },
-  'services': [ { 'name': 'PsdrElevatedService', 'state': 4, 'startupType': 2 }, { 'name': 'Spooler', 'state': $SPOOLER, 'startupType': $STARTUP } ],
+  'services': [ { 'name': 'PsdrElevatedService', 'state': 4, 'startupType': 2 }, { 'name': 'Spooler', 'state': $SPOOLER, 'startupType': $STARTUP },
+                { 'name': 'fdPHost', 'state': 4, 'startupType': 3 }, { 'name': 'FDResPub', 'state': 4, 'startupType': 3 }, { 'name': 'wuauserv', 'state': 4, 'startupType': 3 } ],
   'ports': [ { 'name': 'WSD-$UUID', 'description': 'WSD Port', 'hostAddress': '$ADDRESS' },
              { 'name': 'IP_10.9.9.9', 'description': 'Standard TCP/IP Port', 'hostAddress': '10.9.9.9' } ],
   'registry': {
@@ -36,7 +37,8 @@ namespace Tests
       'containerId': '{$UUID}', 'jobs': $JOBS, 'status': $QUEUESTATUS, 'attributes': $ATTRIBUTES, 'isDefault': true, 'isRoamQueue': false,
       'roamQueuePortName': '', 'printerOfflineFixPortName': '', 'diagonoseAndFixSuccessInfo': '', 'diagonoseAndFixRunCountInfo': '' } ],
   'pnpObjects': [ { 'type': 'DeviceContainer', 'id': '{$UUID}', 'properties': { 'System.Devices.ModelName': 'HP LaserJet Pro M404dn' } } ],
-  'wsdDevices': [ { 'uuid': '$UUID', 'name': 'HP LaserJet Pro M404dn (NPI1A2B3C)', 'ipAddress': '$ADDRESS' } ],
+  'wsdDevices': [ { 'uuid': '$UUID', 'name': 'HP LaserJet Pro M404dn (NPI1A2B3C)', 'ipAddress': '$ADDRESS', 'serialNumber': 'CN12345678',
+                    'modelName': 'HP LaserJet Pro M404dn', 'modelNumber': 'M404dn' } ],
   'deviceInterfaces': [ { 'id': '\\\\?\\USB#VID_03F0&PID_0A2A#SN1#{a5dcbf10-6530-11d2-901f-00c04fb951ed}', 'name': 'HP LaserJet M110w',
       'properties': { 'System.Devices.InterfaceClassGuid': '{A5DCBF10-6530-11D2-901F-00C04FB951ED}', 'System.Devices.InterfaceEnabled': true } } ]
 }";
@@ -123,6 +125,62 @@ namespace Tests
             Assert.Equal(DiagnoseResult.InvalidPrintQueueName, unknownQueue.DiagnoseInfo.Result);
             Assert.Equal(DiagnoseResult.InvalidTestId, invalidTest.DiagnoseInfo.Result);
             Assert.All(doctor.PerformCloudTriggeredSelfHealing("payload"), r => Assert.Equal(DiagnoseResult.InvalidPrintQueueName, r.DiagnoseInfo.Result));
+        }
+    
+        [Fact]
+        public void TheSerialNumberFormFindsItsQueue()
+        {
+            UseMachine(broken: false);
+            var request = new PsdrTestRequest { Id = TestId.PrintSpooler, SerialNumber = "CN12345678", Type = TestType.Common };
+
+            PsdrTestResponse response = new Doctor().RunSingleTest(request);
+
+            Assert.Equal("Office", request.PrintQueueName);
+            Assert.Equal(DiagnoseResult.NoProblemFound, response.DiagnoseInfo.Result);
+        }
+
+        [Fact]
+        public void DiscoveryFindsTheUsbAndWsdPrintersOfTheMachine()
+        {
+            UseMachine(broken: false);
+
+            var printers = new Doctor().DiscoverOnlinePrinters();
+
+            Assert.Equal(new[] { "Usb|HP LaserJet M110w|||3F0", "Network|HP LaserJet Pro M404dn|127.0.0.12|NPI1A2B3C|" + Uuid },
+                printers.Select(p => $"{p.Connection}|{p.ModelName}|{p.IpAddress}|{p.HostName}|" + (p.Connection == DeviceConnection.Usb ? p.VendorId.ToString("X") : p.UUId)));
+        }
+
+        [Fact]
+        public void TheConnectivityCheckIsReportedAndCountedAndRunsAfterADiagnose()
+        {
+            using (var supported = StartPrinter())
+            using (var unsupported = new StandInPrinter(Printer.Replace("$UUID", Uuid).Replace("$ADDRESS", "127.0.0.13").Replace("$ICC", "false")))
+            {
+                UseMachine(broken: false);
+                var doctor = new Doctor();
+                doctor.Initialize(true, "app-icc");
+                long start = new System.IO.FileInfo(Ixvevo.PrintScanDoctor.Issues.Utils.LoggerUtil.LogFilePath).Length;
+
+                doctor.PerformICCStatusCheck(unsupported.Address, "Office");
+                doctor.RunSingleTest(new PsdrTestRequest { Id = TestId.PrintSpooler, PrintQueueName = "Office", Type = TestType.Common });
+                string runCount = Ixvevo.PrintScanDoctor.Issues.Utils.RegistryUtil.GetRegistryValue(
+                    @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Print\Printers\\Office\DSDriver", "PerformICCCheckRunCount");
+                string logged = System.IO.File.ReadAllText(Ixvevo.PrintScanDoctor.Issues.Utils.LoggerUtil.LogFilePath).Substring((int)start);
+
+                Assert.Contains("\"iccStatus\":\"notApplicable\"", logged);
+                Assert.Contains("\"iccStatus\":\"connected\"", logged);
+                Assert.StartsWith("1#", runCount);
+            }
+        }
+
+        [Fact]
+        public void LedmGivesThePrintersOtherAddress()
+        {
+            using (var printer = new StandInPrinter(Printer.Replace("$UUID", Uuid).Replace("$ADDRESS", "127.0.0.14").Replace("$ICC", "false"), "::1", 443))
+            {
+                Assert.Equal("127.0.0.14", new Doctor().GetIPV4AddressFromLEDM("::1"));
+                Assert.Null(new Doctor().GetIPV4AddressFromLEDM("::2"));
+            }
         }
     }
 }

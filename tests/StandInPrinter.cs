@@ -23,7 +23,7 @@ namespace Tests
                 port = ((IPEndPoint)listener.LocalEndpoint).Port;
                 listener.Stop();
             }
-            string file = Path.Combine(Path.GetTempPath(), "printer-" + address + "-" + port + ".json");
+            string file = Path.Combine(Path.GetTempPath(), "printer-" + address.Replace(':', '_') + "-" + port + ".json");
             File.WriteAllText(file, description.Replace('\'', '"'));
             string script = Path.Combine(Path.GetDirectoryName(typeof(StandInPrinter).Assembly.Location), "../../../../stubs/printer/printer.py");
             process = Process.Start(new ProcessStartInfo("python3", $"\"{script}\" --address {address} --port {port} --description \"{file}\"")
@@ -32,7 +32,7 @@ namespace Tests
                 RedirectStandardOutput = true,
             });
             process.StandardOutput.ReadLine();
-            Address = port == 443 ? address : address + ":" + port;
+            Address = port == 443 ? address : (address.Contains(":") ? "[" + address + "]" : address) + ":" + port;
         }
 
         public string Address { get; }

@@ -467,7 +467,8 @@ namespace ElevatedService
                     return device == null ? null : new JObject
                     {
                         ["UUId"] = device["uuid"], ["printerName"] = device["modelName"], ["modelNumber"] = device["modelNumber"],
-                        ["SerialNumber"] = device["serialNumber"], ["ipAddress"] = device["ipAddress"],
+                        // Function discovery gives the device's WSD address as a URL.
+                        ["SerialNumber"] = device["serialNumber"], ["ipAddress"] = $"http://{device["ipAddress"]}:3911/{device["uuid"]}",
                     };
                 },
                 ["CreateOrUpdateTask"] = (m, r) =>

@@ -224,7 +224,10 @@ def main():
                     "-keyout", key, "-out", cert], check=True, capture_output=True)
     context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
     context.load_cert_chain(cert, key)
-    server = ThreadingHTTPServer((args.address, args.port), handler(printer))
+    server_class = ThreadingHTTPServer
+    if ":" in args.address:
+        server_class = type("IPv6Server", (ThreadingHTTPServer,), {"address_family": __import__("socket").AF_INET6})
+    server = server_class((args.address, args.port), handler(printer))
     server.socket = context.wrap_socket(server.socket, server_side=True)
     print("listening on https://%s:%d" % (args.address, args.port), flush=True)
     server.serve_forever()
