@@ -308,10 +308,12 @@ namespace ElevatedService
             {
                 return false;
             }
+            // A queue on a local port the service added is the roam queue.
+            bool roam = (bool?)machine.List("ports").Find("name", portName)["addedLocalPort"] == true;
             machine.List("printQueues").Add(new JObject
             {
                 ["name"] = name, ["portName"] = portName, ["driverName"] = driverName, ["jobs"] = new JArray(), ["status"] = 0, ["attributes"] = 0,
-                ["isDefault"] = false, ["isRoamQueue"] = false, ["roamQueuePortName"] = "", ["printerOfflineFixPortName"] = "",
+                ["isDefault"] = false, ["isRoamQueue"] = roam, ["roamQueuePortName"] = roam ? portName : "", ["printerOfflineFixPortName"] = "",
                 ["diagonoseAndFixSuccessInfo"] = "", ["diagonoseAndFixRunCountInfo"] = "",
             });
             return true;
@@ -321,8 +323,14 @@ namespace ElevatedService
         /// when the file or the line is not there.</summary>
         private static string InfDriverVersion(string infPath)
         {
-            Match match = File.Exists(infPath) ? Regex.Match(File.ReadAllText(infPath), @"DriverVer\s*=\s*[^,\r\n]*,\s*([\d.]+)", RegexOptions.IgnoreCase) : Match.Empty;
+            Match match = File.Exists(HostPath(infPath)) ? Regex.Match(File.ReadAllText(HostPath(infPath)), @"DriverVer\s*=\s*[^,\r\n]*,\s*([\d.]+)", RegexOptions.IgnoreCase) : Match.Empty;
             return match.Success ? match.Groups[1].Value : "";
+        }
+
+        /// <summary>A Windows path of this machine as a path of the host.</summary>
+        private static string HostPath(string path)
+        {
+            return path.Replace('\\', System.IO.Path.DirectorySeparatorChar);
         }
 
         private static JObject Task(JObject machine, JObject request)
@@ -382,7 +390,12 @@ namespace ElevatedService
                 ["SetPrinterDiagonoseAndFixSuccessInfo"] = (m, r) => { Queue(m, r)["diagonoseAndFixSuccessInfo"] = r["diagonoseAndFixSuccessInfo"]; return true; },
                 ["GetPrinterPortsList"] = (m, r) => new JArray(m.List("ports").Select(p => new JObject { ["portName"] = p["name"], ["portDescription"] = p["description"] })),
                 ["AddPrinter"] = (m, r) => AddQueue(m, Required(r, "printerName"), Required(r, "portName"), Required(r, "driverName")),
-                ["AddLocalPort"] = (m, r) => AddPort(m, Required(r, "portName"), "Local Port", ""),
+                ["AddLocalPort"] = (m, r) =>
+                {
+                    bool added = AddPort(m, Required(r, "portName"), "Local Port", "");
+                    m.List("ports").Find("name", (string)r["portName"])["addedLocalPort"] = true;
+                    return added;
+                },
                 ["SetDefaultPrinter"] = (m, r) =>
                 {
                     JObject queue = Queue(m, r);
@@ -407,7 +420,7 @@ namespace ElevatedService
                 ["InstallDXPForSmartDriver"] = (m, r) =>
                 {
                     string path = Required(r, "metadataSourcePath");
-                    if (!File.Exists(path))
+                    if (!File.Exists(HostPath(path)) && !Directory.Exists(HostPath(path)))
                     {
                         return false;
                     }
@@ -421,14 +434,14 @@ namespace ElevatedService
                 },
                 ["AddIPV6DetailsToRoutingTable"] = (m, r) => { m.List("ipv6Routes").Add(Required(r, "netshCommand")); return true; },
                 ["IsIPV6AlreadyExistinginRoutingTable"] = (m, r) => m.List("ipv6Routes").Any(c => string.Equals((string)c, Required(r, "netshCommand"), StringComparison.OrdinalIgnoreCase)),
-                ["PushPrinterFirmwareUpdate"] = (m, r) => m.List("ports").Find("name", Required(r, "portName")) != null && File.Exists(Required(r, "fwUpdateFile")) ? 0 : 1,
+                ["PushPrinterFirmwareUpdate"] = (m, r) => m.List("ports").Find("name", Required(r, "portName")) != null && File.Exists(HostPath(Required(r, "fwUpdateFile"))) ? 0 : 1,
                 ["FtpDownloadFile"] = (m, r) =>
                 {
                     try
                     {
                         using (var client = new WebClient())
                         {
-                            client.DownloadFile(Required(r, "ftpUrl"), Required(r, "saveFileLocation"));
+                            client.DownloadFile(Required(r, "ftpUrl"), HostPath(Required(r, "saveFileLocation")));
                         }
                         return true;
                     }
@@ -452,7 +465,9 @@ namespace ElevatedService
                 },
                 ["InstallPrinter"] = (m, r) =>
                 {
-                    JObject device = m.List("wsdDevices").Find("uuid", Required(r, "uuid"));
+                    // The printer named by its UUID, else by its IP address.
+                    JObject device = string.IsNullOrEmpty((string)r["uuid"]) ? m.List("wsdDevices").Find("ipAddress", Required(r, "ipAddress"))
+                        : m.List("wsdDevices").Find("uuid", (string)r["uuid"]);
                     if (device == null)
                     {
                         return "";
@@ -506,7 +521,7 @@ namespace ElevatedService
                 ["AddPrinterDriverPackage"] = (m, r) =>
                 {
                     string inf = Required(r, "sourceInfFileName");
-                    if (!File.Exists(inf))
+                    if (!File.Exists(HostPath(inf)))
                     {
                         return false;
                     }

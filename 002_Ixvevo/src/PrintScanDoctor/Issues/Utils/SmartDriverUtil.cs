@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -20,10 +21,18 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
     internal static class SmartDriverUtil
     {
         //Will be set based on which stack we run on. Default = Prod
-        private static string smartDriverPackageInfoLocation = @"https://downloads.printvendor.example/pub/softlib/software13/printers/SUPD/SmartDriverPackageInfo.xml";
+        private static string smartDriverPackageInfoLocation = SmartDriverServerUrl(@"https://downloads.printvendor.example/pub/softlib/software13/printers/SUPD/SmartDriverPackageInfo.xml");
         private static string HPSmartInstalledVersion = null;
 
         private static readonly object lockObj = new object();
+
+        // The package server's address is the appSettings entry SmartDriverServerUrl when set; the
+        // file names stay those of the coded addresses.
+        private static string SmartDriverServerUrl(string codedUrl)
+        {
+            string server = ConfigurationManager.AppSettings["SmartDriverServerUrl"];
+            return string.IsNullOrEmpty(server) ? codedUrl : new Uri(new Uri(server), Path.GetFileName(codedUrl)).ToString();
+        }
 
         //Based on enum stackTypes value, it sets the url of SmartDriverPackageInfo.xml
         internal static void SetSmartDriverDownloadInfoFromHPSmart(stackTypes stackType)
@@ -31,15 +40,15 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             LoggerUtil.LogEntry();
             if (stackType == stackTypes.Pie)
             {
-                smartDriverPackageInfoLocation = @"https://downloads.printvendor.example/pub/softlib/software13/printers/SUPD/SmartDriverPackageInfo_pie_stage.xml";
+                smartDriverPackageInfoLocation = SmartDriverServerUrl(@"https://downloads.printvendor.example/pub/softlib/software13/printers/SUPD/SmartDriverPackageInfo_pie_stage.xml");
             }
             else if (stackType == stackTypes.Stage)
             {
-                smartDriverPackageInfoLocation = @"https://downloads.printvendor.example/pub/softlib/software13/printers/SUPD/SmartDriverPackageInfo_pie_stage.xml";
+                smartDriverPackageInfoLocation = SmartDriverServerUrl(@"https://downloads.printvendor.example/pub/softlib/software13/printers/SUPD/SmartDriverPackageInfo_pie_stage.xml");
             }
             else if (stackType == stackTypes.Prod)
             {
-                smartDriverPackageInfoLocation = @"https://downloads.printvendor.example/pub/softlib/software13/printers/SUPD/SmartDriverPackageInfo.xml";
+                smartDriverPackageInfoLocation = SmartDriverServerUrl(@"https://downloads.printvendor.example/pub/softlib/software13/printers/SUPD/SmartDriverPackageInfo.xml");
             }
             LoggerUtil.LogExit();
         }
@@ -475,6 +484,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                 var stageDriverTask = Task.Run(async () =>
                                   await PsdrHelper.AddPrinterDriverPackageAsync(sourceInfFileName, driverName, osArchitecture));
                 stageDriverTask.Wait();
+                if (!stageDriverTask.Result) throw new Exception("Staging the driver package failed.");
             }
             catch (Exception ex)
             {
@@ -490,9 +500,9 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             LoggerUtil.LogEntry();
             try
             {
-                if (!PrintUtil.CheckPortExists(localPortName))
+                if (!PrintUtil.CheckPortExists(localPortName) && !PrintUtil.CreateLocalPort(localPortName))
                 {
-                    PrintUtil.CreateLocalPort(localPortName);
+                    throw new Exception("Creating the local port failed.");
                 }
             }
             catch (Exception ex)
@@ -509,7 +519,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             LoggerUtil.LogEntry();
             try
             {
-                PrintUtil.CreatePrintQueue(printQueueName, localPortName, driverName);
+                if (!PrintUtil.CreatePrintQueue(printQueueName, localPortName, driverName)) throw new Exception("Creating the print queue failed.");
             }
             catch (Exception ex)
             {
@@ -630,6 +640,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             try
             {
                 installResult = PrintUtil.InstallDXPForSmartDriver(deviceMetadataPackagePath);
+                if (!installResult) throw new Exception("Installing the device metadata package failed.");
             }
             catch (Exception ex)
             {
