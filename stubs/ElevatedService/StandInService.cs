@@ -177,39 +177,35 @@ namespace ElevatedService
             return view;
         }
 
-        private static IEnumerable<JProperty> KeysUnder(JObject machine, string path)
+        private static IEnumerable<JProperty> KeysUnder(JObject registry, string path)
         {
-            return RegistryView(machine).Properties().Where(p => p.Name.StartsWith(path + "\\", StringComparison.OrdinalIgnoreCase));
+            return registry.Properties().Where(p => p.Name.StartsWith(path + "\\", StringComparison.OrdinalIgnoreCase));
         }
 
         private static bool KeyExists(JObject machine, string path)
         {
-            return Key(machine, path, null) != null || KeysUnder(machine, path).Any();
+            JObject view = RegistryView(machine);
+            return view.Properties().Any(p => p.Name.Equals(path, StringComparison.OrdinalIgnoreCase)) || KeysUnder(view, path).Any();
         }
 
         /// <summary>
-        /// The key's values. create true: the machine's own key, made when missing, to write to.
-        /// Otherwise the key as Windows shows it; a missing key is an error when create is false and
-        /// gives null when null.
+        /// The key's values. create: the machine's own key, made when missing, to write to.
+        /// Otherwise the key as Windows shows it; a key missing with no sub-keys is an error.
         /// </summary>
-        private static JObject Key(JObject machine, string path, bool? create)
+        private static JObject Key(JObject machine, string path, bool create)
         {
-            JObject registry = create == true ? (JObject)(machine["registry"] ?? (machine["registry"] = new JObject())) : RegistryView(machine);
+            JObject registry = create ? (JObject)(machine["registry"] ?? (machine["registry"] = new JObject())) : RegistryView(machine);
             JProperty key = registry.Properties().FirstOrDefault(p => p.Name.Equals(path, StringComparison.OrdinalIgnoreCase));
             if (key != null)
             {
                 return (JObject)key.Value;
             }
-            if (create == true || (create == false && KeysUnder(machine, path).Any()))
-            {
-                registry[path] = new JObject();
-                return (JObject)registry[path];
-            }
-            if (create == false)
+            if (!create && !KeysUnder(registry, path).Any())
             {
                 throw new ServiceError(NotFound, path);
             }
-            return null;
+            registry[path] = new JObject();
+            return (JObject)registry[path];
         }
 
         private static bool WriteValue(JObject machine, JObject request)
@@ -238,7 +234,7 @@ namespace ElevatedService
         {
             Key(machine, path, false);
             var subKeys = new JObject();
-            foreach (JProperty key in KeysUnder(machine, path))
+            foreach (JProperty key in KeysUnder(RegistryView(machine), path))
             {
                 string name = key.Name.Substring(path.Length + 1).Split('\\')[0];
                 subKeys[name] = subKeys[name] ?? (key.Name.Length == path.Length + 1 + name.Length ? key.Value.DeepClone() : new JObject());
@@ -262,8 +258,14 @@ namespace ElevatedService
             }
             return machine.List("devices").OfType<JObject>().Where(d =>
                 (string.IsNullOrEmpty(deviceId) || string.Equals((string)d["instanceId"], deviceId, StringComparison.OrdinalIgnoreCase)
-                    || (d["hardwareIds"] ?? new JArray()).Any(h => string.Equals((string)h, deviceId, StringComparison.OrdinalIgnoreCase)))
+                    || HasHardwareId(d, deviceId))
                 && (string.IsNullOrEmpty(deviceClass) || string.Equals((string)d["deviceClass"], deviceClass, StringComparison.OrdinalIgnoreCase))).ToList();
+        }
+
+        /// <summary>Whether the device or driver lists the hardware id, ignoring case.</summary>
+        private static bool HasHardwareId(JObject entry, string hardwareId)
+        {
+            return (entry["hardwareIds"] ?? new JArray()).Any(h => string.Equals((string)h, hardwareId, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>Runs the command on each device and reports "instance: outcome" lines (for
@@ -454,7 +456,7 @@ namespace ElevatedService
                 {
                     // The queue of the device gets the driver the machine offers for its hardware id.
                     JObject device = m.List("devices").Find("instanceId", Required(r, "deviceInstanceId"));
-                    JObject driver = m.List("drivers").OfType<JObject>().FirstOrDefault(d => (d["hardwareIds"] ?? new JArray()).Any(h => string.Equals((string)h, Required(r, "deviceHWId"), StringComparison.OrdinalIgnoreCase)));
+                    JObject driver = m.List("drivers").OfType<JObject>().FirstOrDefault(d => HasHardwareId(d, Required(r, "deviceHWId")));
                     JObject queue = m.List("printQueues").Find("deviceInstanceId", (string)r["deviceInstanceId"]);
                     if (device == null || driver == null || queue == null)
                     {

@@ -33,11 +33,6 @@ namespace Lextm.SharpSnmpLib
             _value = value;
         }
 
-        public int ToInt32()
-        {
-            return _value;
-        }
-
         public byte[] ToBytes()
         {
             return Ber.Encode(Ber.Integer, Ber.IntegerContent(_value));
@@ -309,26 +304,22 @@ namespace Lextm.SharpSnmpLib.Messaging
     {
         private readonly byte _pduType;
 
+        private readonly int _requestId;
+        private readonly VersionCode _version;
+        private readonly OctetString _community;
+        private readonly int _errorStatus;
+        private readonly int _errorIndex;
+
         internal SnmpMessage(byte pduType, int requestId, VersionCode version, OctetString community, IList<Variable> variables, int errorStatus, int errorIndex)
         {
             _pduType = pduType;
-            RequestId = requestId;
-            Version = version;
-            Community = community;
+            _requestId = requestId;
+            _version = version;
+            _community = community;
             VariableList = variables;
-            ErrorStatus = errorStatus;
-            ErrorIndex = errorIndex;
+            _errorStatus = errorStatus;
+            _errorIndex = errorIndex;
         }
-
-        public int RequestId { get; }
-
-        public VersionCode Version { get; }
-
-        public OctetString Community { get; }
-
-        public int ErrorStatus { get; }
-
-        public int ErrorIndex { get; }
 
         internal IList<Variable> VariableList { get; }
 
@@ -339,11 +330,11 @@ namespace Lextm.SharpSnmpLib.Messaging
             {
                 bindings.AddRange(Ber.Encode(Ber.Sequence, variable.Id.ToBytes().Concat(variable.Data.ToBytes()).ToArray()));
             }
-            byte[] pdu = Ber.Encode(_pduType, new Integer32(RequestId).ToBytes()
-                .Concat(new Integer32(ErrorStatus).ToBytes())
-                .Concat(new Integer32(ErrorIndex).ToBytes())
+            byte[] pdu = Ber.Encode(_pduType, new Integer32(_requestId).ToBytes()
+                .Concat(new Integer32(_errorStatus).ToBytes())
+                .Concat(new Integer32(_errorIndex).ToBytes())
                 .Concat(Ber.Encode(Ber.Sequence, bindings.ToArray())).ToArray());
-            return Ber.Encode(Ber.Sequence, new Integer32((int)Version).ToBytes().Concat(Community.ToBytes()).Concat(pdu).ToArray());
+            return Ber.Encode(Ber.Sequence, new Integer32((int)_version).ToBytes().Concat(_community.ToBytes()).Concat(pdu).ToArray());
         }
     }
 
