@@ -47,6 +47,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ANetworkPrinterIsInstalledByItsUuidAloneOnWifiAndOnAWiredNetwork()
+        {
+            UseMachine();
+            PsdrInstallPrinterResponse onWifi = new Doctor().InstallPrinterDevice(new PsdrInstallRequest { UUId = Uuid });
+            bool installedOnWifi = Doctor.GetInstalledPrintQueues().Contains("HP LaserJet Pro M404dn");
+            StandIn.Machine(Machine.Replace("UUID", Uuid).Replace("'valueData': 71", "'valueData': 6"));
+            PsdrInstallPrinterResponse wired = new Doctor().InstallPrinterDevice(new PsdrInstallRequest { UUId = Uuid });
+
+            Assert.Equal(PsdrInstallResult.Success, onWifi.Result);
+            Assert.True(installedOnWifi);
+            Assert.Equal(PsdrInstallResult.Success, wired.Result);
+            Assert.Equal(NetworkCategory.Unknown, wired.NetworkCategory);
+            Assert.Contains("HP LaserJet Pro M404dn", Doctor.GetInstalledPrintQueues());
+        }
+
+        [Fact]
         public void TheUniversalDriverIsDownloadedInstalledAndKeptCurrent()
         {
             UseMachine();
@@ -74,6 +90,11 @@ namespace Tests
                 Assert.Equal(PsdrInstallDXPResult.Success, metadata);
                 Assert.Contains("<QUEUE>Universal Print Queue</QUEUE>", served);
             }
+            using (new StandInDriverServer(xml => xml.Replace("61.300.1.0", "61.x").Replace(">false<", ">true<")))
+            {
+                // A package version that cannot be read fails the upgrade; it is not reported as done.
+                Assert.Equal(PsdrInstallResult.FailedInternalError, doctor.UpgradeSmartDriver().Result);
+            }
             using (var newer = new StandInDriverServer(xml => xml.Replace("61.300.1.0", "61.301.0.0")))
             {
                 File.WriteAllText(Path.Combine(newer.Folder, "unidriver.inf"), "DriverVer = 07/01/2026, 61.301.0.0\r\n");
@@ -92,6 +113,19 @@ namespace Tests
                 PsdrInstallPrinterResponse install = new Doctor().InstallSmartDriver();
 
                 Assert.Equal(PsdrInstallResult.DriverStagingFailed, install.Result);
+                Assert.False(new Doctor().IsRoamQueueInstalled());
+
+                // The elevated service's own refusal is reported, not an existing roam queue.
+                StandIn.Machine(Machine.Replace("'PsdrElevatedService', 'state': 4", "'PsdrElevatedService', 'state': 1").Replace("Accepted", "Declined"));
+                Assert.Equal(PsdrInstallResult.UserDeclinedUAC, new Doctor().InstallSmartDriver().Result);
+            }
+            UseMachine();
+            using (var damaged = new StandInDriverServer())
+            {
+                File.WriteAllText(Path.Combine(damaged.Folder, "UPD.zip"), "not an archive");
+                PsdrInstallPrinterResponse install = new Doctor().InstallSmartDriver();
+
+                Assert.Equal(PsdrInstallResult.FailedInternalError, install.Result);
                 Assert.False(new Doctor().IsRoamQueueInstalled());
             }
         }

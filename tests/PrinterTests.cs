@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Net.Http.Headers;
 using System.Text;
 using ElnoNia;
@@ -39,6 +40,8 @@ namespace Tests
         {
             using (var printer = new StandInPrinter(Description))
             {
+                // An instance let go of leaves the shared client open for the checks after it.
+                new DeviceProxy().Dispose();
                 SignIn("secret");
                 string right = DeviceProxy.IsDevicePwdValid(printer.Address).Result;
                 SignIn("guess");
@@ -55,6 +58,8 @@ namespace Tests
             using (var printer = new StandInPrinter(Description))
             {
                 Assert.Equal("fe80::a2b1:c2ff:fed3:e4f5", new Doctor().GetIPV6AddressFromLEDM(printer.Address));
+                // The device's self-signed certificate is accepted for that read alone, not for the whole process.
+                Assert.Null(ServicePointManager.ServerCertificateValidationCallback);
             }
         }
     }

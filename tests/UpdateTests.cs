@@ -14,7 +14,7 @@ namespace Tests
         private static readonly Action ShowFrame = () => WizardFrame.Raise(WizardFrame.Frame, "OnShown");
 
         /// <summary>Publishes version.txt and ElnoNia.Setup.exe on the address tests/App.config names.</summary>
-        private static HttpListener Publish(string version)
+        private static HttpListener Publish(string version, int setupStatus = 200)
         {
             // The frame starts (and checks once on its own) before anything is published.
             WizardFrame.Settle();
@@ -27,7 +27,9 @@ namespace Tests
                 {
                     HttpListenerContext context;
                     try { context = listener.GetContext(); } catch (HttpListenerException) { return; } catch (ObjectDisposedException) { return; }
-                    byte[] body = Encoding.ASCII.GetBytes(context.Request.Url.AbsolutePath == "/version.txt" ? version : "unsigned setup");
+                    bool isVersion = context.Request.Url.AbsolutePath == "/version.txt";
+                    context.Response.StatusCode = isVersion ? 200 : setupStatus;
+                    byte[] body = Encoding.ASCII.GetBytes(isVersion ? version : "unsigned setup");
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
                 }
@@ -43,21 +45,30 @@ namespace Tests
             var watcher = new FileSystemWatcher(Path.GetTempPath(), Path.GetFileName(path)) { EnableRaisingEvents = true };
             watcher.Created += (s, e) => downloaded = true;
             string[] captions;
+            Action<Form> yes = box => box.DialogResult = DialogResult.Yes;
+            Action<Form> saveToPath = dialog =>
+            {
+                dialog.Controls.Cast<Control>().OfType<ComboBox>().First(c => c.Text == "ElnoNia.Setup.exe").Text = path;
+                dialog.Controls.Cast<Control>().OfType<Button>().First(b => b.Text == "Save").PerformClick();
+            };
             using (Publish("99.0.0.0"))
             {
-                captions = WizardFrame.Respond(ShowFrame,
-                    box => box.DialogResult = DialogResult.Yes,
-                    dialog =>
-                    {
-                        dialog.Controls.Cast<Control>().OfType<ComboBox>().First(c => c.Text == "ElnoNia.Setup.exe").Text = path;
-                        dialog.Controls.Cast<Control>().OfType<Button>().First(b => b.Text == "Save").PerformClick();
-                    });
+                captions = WizardFrame.Respond(ShowFrame, yes, saveToPath);
             }
             Thread.Sleep(500);
+            string[] failedCaptions;
+            using (Publish("99.0.0.0", 500))
+            {
+                failedCaptions = WizardFrame.Respond(ShowFrame, yes, saveToPath, box => box.DialogResult = DialogResult.OK);
+            }
 
             Assert.Equal("System Health Apps Registration Utility", captions[0]);
             Assert.Equal(2, captions.Length);
             Assert.True(downloaded);
+            Assert.False(File.Exists(path));
+            // A server error is told in a message of its own and leaves no file.
+            Assert.Equal(3, failedCaptions.Length);
+            Assert.Equal("System Health Apps Registration Utility", failedCaptions[2]);
             Assert.False(File.Exists(path));
         }
 

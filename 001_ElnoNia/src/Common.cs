@@ -382,10 +382,12 @@ namespace ElnoNia
         /// </summary>
         private static Int32 GenerateBetween0And65535()
         {
-            var rngCsp = System.Security.Cryptography.RandomNumberGenerator.Create();
-            var random = new byte[4];
-            rngCsp.GetBytes(random);
-            return BitConverter.ToUInt16(random, 0);
+            using (var rngCsp = System.Security.Cryptography.RandomNumberGenerator.Create())
+            {
+                var random = new byte[4];
+                rngCsp.GetBytes(random);
+                return BitConverter.ToUInt16(random, 0);
+            }
         }
 
         /// <summary>
@@ -401,12 +403,11 @@ namespace ElnoNia
         }
 
         /// <summary>
-        /// The client is static and shared, so disposing any instance disposes it for every caller.
-        /// Later requests from anywhere then throw ObjectDisposedException.
+        /// The client is static and shared by every caller for the life of the program, so an
+        /// instance leaves it open; disposing one never stops later requests.
         /// </summary>
         public void Dispose()
         {
-            m_SnmpOverHttpClient.Dispose();
         }
     }
     #endregion

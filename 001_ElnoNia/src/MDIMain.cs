@@ -101,27 +101,42 @@ namespace ElnoNia
 					string strDevicesCsv = "";
 					strDevicesCsv = KnownFolders.GetDownloadPath();
 
-					SaveFileDialog SaveDialogWindow = new SaveFileDialog();
-					SaveDialogWindow.Filter = "Executables (*.exe)|*.exe";
-					SaveDialogWindow.FilterIndex = 2;
-					SaveDialogWindow.RestoreDirectory = true;
-					SaveDialogWindow.InitialDirectory = strDevicesCsv;
-					SaveDialogWindow.FileName = "ElnoNia.Setup.exe"; // setup file
-
-					if (SaveDialogWindow.ShowDialog() == DialogResult.OK)
+					using (SaveFileDialog SaveDialogWindow = new SaveFileDialog())
 					{
-						// The URL is fetched only after a path is chosen, and the download runs
-						// only if IsValidURL accepts it.
-						strUrl = UpdateService.GetUpdateUrl();
-						strPath = SaveDialogWindow.FileName;
-						WebClient wc = new WebClient();
-						if (UpdateService.IsValidURL(strUrl))
+						SaveDialogWindow.Filter = "Executables (*.exe)|*.exe";
+						SaveDialogWindow.FilterIndex = 2;
+						SaveDialogWindow.RestoreDirectory = true;
+						SaveDialogWindow.InitialDirectory = strDevicesCsv;
+						SaveDialogWindow.FileName = "ElnoNia.Setup.exe"; // setup file
+
+						if (SaveDialogWindow.ShowDialog() == DialogResult.OK)
 						{
-							wc.DownloadFile(strUrl, strPath);
-							bool bCertValid = UpdateService.VerifyHPSignature(strPath);
-							// A file that fails the signature check is deleted, so the chosen path
-							// keeps only a verified download.
-							if (bCertValid == false) { UpdateService.DeleteFile(strPath); }
+							// The URL is fetched only after a path is chosen, and the download runs
+							// only if IsValidURL accepts it.
+							strUrl = UpdateService.GetUpdateUrl();
+							strPath = SaveDialogWindow.FileName;
+							using (WebClient wc = new WebClient())
+							{
+								if (UpdateService.IsValidURL(strUrl))
+								{
+									try
+									{
+										wc.DownloadFile(strUrl, strPath);
+									}
+									catch (Exception ex)
+									{
+										// A failed download (network, server or a path that cannot
+										// be written) leaves no file behind and is told to the user.
+										try { UpdateService.DeleteFile(strPath); } catch (Exception) { }
+										MessageBox.Show(string.Format(Localization.Instance.GetTranslationFromKey("Gbl_AppUpdateFailed"), ex.Message), Localization.Instance.GetTranslationFromKey("App_Title"));
+										return;
+									}
+									bool bCertValid = UpdateService.VerifyHPSignature(strPath);
+									// A file that fails the signature check is deleted, so the chosen path
+									// keeps only a verified download.
+									if (bCertValid == false) { UpdateService.DeleteFile(strPath); }
+								}
+							}
 						}
 					}
 				}

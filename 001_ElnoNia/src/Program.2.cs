@@ -463,9 +463,14 @@ namespace ElnoNia.uio
 
     static class RandomNumberFactory
     {
+        private static readonly Random random = new Random();
+
         internal static int GenerateBetween0And65535()
         {
-            return new Random().Next(0, 65535);
+            lock (random)
+            {
+                return random.Next(0, 65536);
+            }
         }
 
     }

@@ -86,11 +86,12 @@ namespace ElnoNia.DeviceDiscovery
                     DiscoverOnlinePrinters();
                 }, cancelToken);
 
-                // The bounded wait keeps the pass from blocking for more than the timeout; the
-                // await after it still waits for the task to finish, so a slow search is not
-                // actually abandoned.
-                t.Wait(_discoveryTimeout * 1000, cancelToken);
-                await t;
+                // The bounded wait keeps the pass from blocking for more than the timeout; a search
+                // still running then is left, and the pass goes on without its printers.
+                if (t.Wait(_discoveryTimeout * 1000, cancelToken))
+                {
+                    await t;
+                }
             }
             catch (OperationCanceledException)
             {

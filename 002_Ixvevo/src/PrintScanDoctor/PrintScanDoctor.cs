@@ -304,11 +304,10 @@ namespace Ixvevo.PrintScanDoctor
         {
             LoggerUtil.LogEntry(' ');
             ulong win32ExitCode;
-            // The exit code is discarded and true is always returned, so a failed spooler start is
-            // not visible to the caller.
-            ServiceUtil.EnsureSpoolerRunning(out win32ExitCode);
+            // True when the spooler was running or has been started.
+            bool isSpoolerRunning = ServiceUtil.EnsureSpoolerRunning(out win32ExitCode);
             LoggerUtil.LogExit(' ');
-            return true;
+            return isSpoolerRunning;
         }
 
         /// <summary>

@@ -20,6 +20,12 @@ namespace Ixvevo.PrintScanDoctor.Helpers
         private static readonly object lockObj = new object();
 
         /// <summary>
+        /// The last test started. Each test starts only after it has ended, so a test that outran
+        /// its timeout never overlaps the next one.
+        /// </summary>
+        private static Task lastTestTask = Task.CompletedTask;
+
+        /// <summary>
         /// Checks run in order and stop at the first failure, so the response carries only the
         /// first reason found.
         /// </summary>
@@ -88,14 +94,17 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                 try
                 {
                     var timeout = response.GetPsdrTestTimeOutValueInMilliSeconds(request.Id);
-                    // If the wait times out, the timeout is reported, but the task is not
-                    // cancelled and keeps running in the background.
-                    if (!Task.Run(() =>
+                    var testResponse = response;
+                    // If the wait times out, the task is not cancelled and runs on into its own
+                    // response object; the caller gets a fresh one that reports the timeout.
+                    lastTestTask = lastTestTask.ContinueWith(previousTest =>
                     {
                         var multiIssue = new DiagnosticsRunner(request);
-                        multiIssue.RunDiagnostics(response);
-                    }).Wait(timeout))
+                        multiIssue.RunDiagnostics(testResponse);
+                    }, TaskScheduler.Default);
+                    if (!lastTestTask.Wait(timeout))
                     {
+                        response = new PsdrTestResponse(request.Id);
                         response.SetDiagnoseFailed(DiagnoseResult.OperationTimedout, "Operation could not be completed before timeout.");
                         // The fix result is also marked as timed out, because the fix may not have
                         // run or may not have finished.

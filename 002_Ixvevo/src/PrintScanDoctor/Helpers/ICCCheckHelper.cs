@@ -19,6 +19,12 @@ namespace Ixvevo.PrintScanDoctor.Helpers
         internal const Int32 PerformICCCheckFrequency = 1;
 
         /// <summary>
+        /// Polls of the printer's check status before polling gives up: two minutes at one poll
+        /// every half second.
+        /// </summary>
+        internal const Int32 MaxICCStatusPollCount = 240;
+
+        /// <summary>
         /// Gets a valid printer modelname from queue
         /// </summary>
         /// <param name="queueName">printer queue name</param>
@@ -133,10 +139,11 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                 if (200 == statusCode || 202 == statusCode)
                 {
                     ICCStatusResponse ResponseFromPrinter;
+                    int pollCount = 0;
                     do
                     {
-                        // Waits half a second between polls; the loop has no count or time limit
-                        // and ends only on a break or a forbidden status.
+                        // Waits half a second between polls; the loop ends on a break, a forbidden
+                        // status or after MaxICCStatusPollCount polls, with the last status kept.
                         System.Threading.Tasks.Task.Delay(500).Wait();
                         //poll icc status response
                         ResponseFromPrinter = GetICCJobStatus(iccStatusResponse, ipAddress);
@@ -169,7 +176,7 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                             }
                             
                         }
-                    } while (!ResponseFromPrinter.iccStatus.Equals(IccStatus.checkForbidden.ToString()));
+                    } while (!ResponseFromPrinter.iccStatus.Equals(IccStatus.checkForbidden.ToString()) && ++pollCount < MaxICCStatusPollCount);
                     // Recorded only after the job was accepted, so a rejected or failed send
                     // leaves the check allowed to run again.
                     SetRunCountOfPerformICCCheck(IccCheckHelper.PerformICCCheckFrequency, queueName);
@@ -249,9 +256,8 @@ namespace Ixvevo.PrintScanDoctor.Helpers
 
                 DateTime RegDateTime;
                 var Format = "dd/MM/yyyy";
-                // The format uses "/" which is replaced by the current culture's date separator,
-                // so a stored date parses only under a culture with the same separator.
-                if (!DateTime.TryParseExact(LastRunDateTime, Format, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.AssumeLocal, out RegDateTime))
+                // The stored date always uses "/", so it is read with the invariant culture.
+                if (!DateTime.TryParseExact(LastRunDateTime, Format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal, out RegDateTime))
                 {
                     LoggerUtil.LogInfo("The Registered Date and time is not in the input format"); 
                 }

@@ -139,8 +139,8 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                         {
                          installObj.InstallPrinter(request.IpAddress, string.Empty, request.DiscoveryTimeout, response, ct);
                         }
-                        //Try to install driver using UUID, if ip address is not found.
-                        if ((response.Result == PsdrInstallResult.DeviceDiscoveryFailed || response.Result == PsdrInstallResult.FailedInternalError) && !string.IsNullOrWhiteSpace(request.UUId))
+                        //Try to install driver using UUID, if ip address is not given or not found.
+                        if ((string.IsNullOrWhiteSpace(request.IpAddress) || response.Result == PsdrInstallResult.DeviceDiscoveryFailed || response.Result == PsdrInstallResult.FailedInternalError) && !string.IsNullOrWhiteSpace(request.UUId))
                         {
                             installObj.InstallPrinter(string.Empty, request.UUId, request.DiscoveryTimeout, response, ct);
                         }

@@ -37,7 +37,7 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                     {
                         // check whether any of the iot device matching with the serill num
                         matchingPrinter =
-                            iotDevices.SingleOrDefault(device => (!string.IsNullOrWhiteSpace(device.SerialNumber)
+                            iotDevices.FirstOrDefault(device => (!string.IsNullOrWhiteSpace(device.SerialNumber)
                                 && device.SerialNumber.ToLower().Contains(serialNum)));
                     }
                 }
@@ -183,15 +183,15 @@ namespace Ixvevo.PrintScanDoctor.Helpers
         }
 
         /// <summary>
-        /// Needs both an IP address and a host name. If either is empty, the queue is not matched
-        /// by port at all, even though each is tested on its own below.
+        /// Needs an IP address or a host name; each one given is tested on its own below, so
+        /// either alone can match the queue by port.
         /// </summary>
         private static void CheckHostNameOrIpMatchWithTcpPort(out string matchingPrintQueue, string serialNumber, string ipAddress,
         string hostName)
         {
             LoggerUtil.LogEntry("serialNumber=" + serialNumber + ", ipAddress=" + ipAddress
                 + ", hostName=" + hostName);
-            if (string.IsNullOrEmpty(ipAddress) || string.IsNullOrEmpty(hostName))
+            if (string.IsNullOrEmpty(ipAddress) && string.IsNullOrEmpty(hostName))
             {
                 matchingPrintQueue = null;
                 return;
@@ -211,8 +211,8 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                             LoggerUtil.LogInfo("Read port info for queue=" + queue + ", port=" + port);
                             if (!string.IsNullOrEmpty(port))
                             {
-                                if (port.Contains(ipAddress)
-                                    || port.Contains(hostName)
+                                if ((!string.IsNullOrEmpty(ipAddress) && port.Contains(ipAddress))
+                                    || (!string.IsNullOrEmpty(hostName) && port.Contains(hostName))
                                     || port.Contains(serialNumber))
                                 {
                                     isMatchingQueue = true;
@@ -331,7 +331,7 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                                     string deviceIdOfInstalledPrinterDriver = RegistryUtil.GetRegistryValue(deviceContainerId, "DeviceInstanceId");
                                     string usbDevice = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Enum\" + deviceIdOfInstalledPrinterDriver;
                                     if (RegistryUtil.CheckRegistryKeyPathExists(usbDevice)
-                                        && RegistryUtil.GetRegistryValue(usbDevice, "ContainerID").ToLower().Contains(containerId))
+                                        && RegistryUtil.GetRegistryValue(usbDevice, "ContainerID").ToLower().Contains(containerId.ToLower()))
                                     {
                                         isMatchingQueue = true;
                                         LoggerUtil.LogInfo("Serial number matched with a usb device.");

@@ -87,7 +87,7 @@ namespace Ixvevo.PrintScanDoctor.Helpers
             {
                 // Stored as "count#date" with the local date, for example 3 on 5 March 2024 gives
                 // "3#05/03/2024". The reader below splits on '#', so neither part may contain one.
-                string keyValue = PerformICCChecRunCount + "#" + DateTime.Now.ToString("dd/MM/yyyy");
+                string keyValue = PerformICCChecRunCount + "#" + DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 // The path has a doubled backslash before the queue name, and the reader uses the
                 // identical path, so writer and reader must change together.
                 didSet = RegistryUtil.SetStringRegistryValue("HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Control\\Print\\Printers\\\\" + printQueueName + "\\DSDriver",

@@ -61,11 +61,10 @@ namespace Ixvevo.PrintScanDoctor.Helpers
             {
                 SmartDriverUtil.GetInstalledRoamQueueDetails(out string roamQueueName, out var roamDriverVersion, out _);
                 
-                // Only the queue name is checked; an empty or malformed version string makes the
-                // Version constructor throw, and that exception reaches the caller.
-                if (roamQueueName != null)
+                // An installed version that is empty or malformed is not compared, so it asks for
+                // no forced uninstall; the update check then reports it.
+                if (roamQueueName != null && Version.TryParse(roamDriverVersion, out var currentVersion))
                 {
-                    var currentVersion = new Version(roamDriverVersion);
                     var incomingVersion = new Version(packageInfo.DriverVersion);
                     var result = currentVersion.CompareTo(incomingVersion);
                     
@@ -231,12 +230,15 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                         }
 
                         // Without a forced reinstall, a failed pre-check is reported as an
-                        // existing queue, even when the real cause was missing diagnostics support
-                        // or elevation.
+                        // existing queue, unless the pre-check already reported its own cause
+                        // (missing diagnostics support or elevation).
                         if (!IsForcedInstallRequired(response, packageInfo) && !PerformInstallDriverPreChecks(response))
                         {
-                            response.UpdateResponse(PsdrInstallResult.RoamQueueAlreadyExists,
-                                $"HP Roam queue is already installed. Multiple Roam queues are not suported.");
+                            if (response.Result == PsdrInstallResult.Success)
+                            {
+                                response.UpdateResponse(PsdrInstallResult.RoamQueueAlreadyExists,
+                                    $"HP Roam queue is already installed. Multiple Roam queues are not suported.");
+                            }
                             return;
                         }
                         
@@ -284,7 +286,12 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                 catch (Exception ex)
                 {
                     LoggerUtil.LogException(ex);
-                    
+                    // A step that failed has recorded its own result; any other error is reported
+                    // as an internal one.
+                    if (response.Result == PsdrInstallResult.Success)
+                    {
+                        response.UpdateResponse(ex);
+                    }
                 }
                 finally
                 {
@@ -393,7 +400,13 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                 catch (Exception ex)
                 {
                     LoggerUtil.LogException(ex);
-                    
+                    // A step that failed has recorded its own result; any other error is reported
+                    // as an internal one.
+                    if (response.Result == PsdrInstallResult.Success)
+                    {
+                        response.UpdateResponse(ex);
+                    }
+                    response.TelemetryDriverData.updateDriverAPIResultCode = response.Result.ToString();
                 }
                 finally
                 {

@@ -65,9 +65,11 @@ namespace Ixvevo.PrintScanDoctor.Issues
             diagnosticsData.finalPrintSubSystem.spoolerState = WinServiceState.GetServiceStateName(currentStatus);
 
             // Compares the state read during diagnosis, not the one just refreshed above, so a fix
-            // entry is recorded only when the spooler was not running at diagnosis; its status
-            // comes from the fresh read, where 4 is treated as started.
-            if (!diagnosticsData.PrintSubSystem.spoolerState.Equals("Running"))
+            // entry is recorded only when diagnosis reported the spooler not running (a known
+            // state other than "Running"); its status comes from the fresh read, where 4 is
+            // treated as started.
+            if (!string.IsNullOrEmpty(diagnosticsData.PrintSubSystem.spoolerState) &&
+                    !diagnosticsData.PrintSubSystem.spoolerState.Equals("Running"))
             {
                 UpdateFixResultInfo((currentStatus == 4), DetectedProblemId.SpoolerNotRunning, FixActionId.StartSpoolerService);
             }

@@ -44,9 +44,9 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
                 // First, check printer device instance ID, if disabled or other issues occur, add to the issue list.
                 deviceHWId = CommonUtil.GetHardwareId(pq.QueueName);
                 LoggerUtil.LogInfo("Get Hardware Id [" + deviceHWId + "]");
-                // The check runs before the empty test, so a null hardware ID throws here and ends
-                // up in the catch as a failed diagnosis.
-                if (deviceHWId.ToLower().Contains("lptenum"))
+                // A null or empty hardware ID skips the printer check below and goes on to the USB
+                // check.
+                if (!string.IsNullOrEmpty(deviceHWId) && deviceHWId.ToLower().Contains("lptenum"))
                 {
                     // No need to check device manager status for non-existing ports.
                     SetDiagnoseResult(DiagnoseResult.NoProblemFound);
@@ -60,10 +60,9 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
                     LoggerUtil.LogInfo(String.Format("Get device status list {0}, result{1}", printerClassDeviceStatus, result));
                     if (printerClassDeviceStatus != null)
                     {
-                        // Only the first entry's status is taken here; an empty list would make
-                        // FirstOrDefault return null and throw, which the catch below turns into a
-                        // failed diagnosis.
-                        diagnosticsData.PrintSubSystem.devMgrPrinterNodeStatus = printerClassDeviceStatus.FirstOrDefault().status.ToString();
+                        // Only the first entry's status is taken here; an empty list leaves the
+                        // status empty.
+                        diagnosticsData.PrintSubSystem.devMgrPrinterNodeStatus = printerClassDeviceStatus.FirstOrDefault()?.status.ToString() ?? "";
                     }
 
                     // A result of 2 is treated as a failed status query, so it gets one retry
@@ -136,7 +135,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
                 // The printer status is read again after enabling so the final snapshot shows the
                 // state after the fix. This also runs when nothing was enabled.
                 DeviceUtil.GetDeviceStatusList(deviceHWId, "printer", out printerClassDeviceStatus);
-                diagnosticsData.finalPrintSubSystem.devMgrPrinterNodeStatus = printerClassDeviceStatus.FirstOrDefault().status.ToString();
+                diagnosticsData.finalPrintSubSystem.devMgrPrinterNodeStatus = printerClassDeviceStatus?.FirstOrDefault()?.status.ToString() ?? "";
             }
             catch (Exception ex)
             {
@@ -180,12 +179,14 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
         }
 
         /// <summary>
-        /// Every listed instance is checked, so several problems can be added. The node status
-        /// keeps the last non-healthy status found, and healthy entries leave it as it was.
+        /// Every listed instance is checked, so several problems can be added. The printer node
+        /// status keeps the last non-healthy status of the printer list; healthy entries and the
+        /// USB list leave it as it was.
         /// </summary>
         private void UpdateDeviceManagerDiagnoseInformation(List<DeviceStatusInfo> deviceList)
         {
             LoggerUtil.LogEntry(LoggerUtil.EntryExitDebugLevel);
+            bool isPrinterList = deviceList == printerClassDeviceStatus;
             if (deviceList != null)
             {
                 foreach (DeviceStatusInfo devStatus in deviceList)
@@ -193,17 +194,17 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
                     if (devStatus.status == DeviceStatus.Disabled)
                     {
                         // we need to enable device
-                        diagnosticsData.PrintSubSystem.devMgrPrinterNodeStatus = devStatus.status.ToString();
+                        if (isPrinterList) diagnosticsData.PrintSubSystem.devMgrPrinterNodeStatus = devStatus.status.ToString();
                         UpdateDiagnoseResultInfo(DetectedProblemId.DeviceInstanceIsDisabled);
                     }
                     else if (devStatus.status == DeviceStatus.UninstallNeeded)
                     {
-                        diagnosticsData.PrintSubSystem.devMgrPrinterNodeStatus = devStatus.status.ToString();
+                        if (isPrinterList) diagnosticsData.PrintSubSystem.devMgrPrinterNodeStatus = devStatus.status.ToString();
                         UpdateDiagnoseResultInfo(DetectedProblemId.DeviceSWUninstallNeeded);
                     }
                     else if (devStatus.status == DeviceStatus.RestartNeeded)
                     {
-                        diagnosticsData.PrintSubSystem.devMgrPrinterNodeStatus = devStatus.status.ToString();
+                        if (isPrinterList) diagnosticsData.PrintSubSystem.devMgrPrinterNodeStatus = devStatus.status.ToString();
                         UpdateDiagnoseResultInfo(DetectedProblemId.DeviceRestartNeeded);
                     }
                 }

@@ -87,9 +87,10 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
 
             try
             {
-                // The port found in Diagnose may no longer exist by the time Fix runs. In that
-                // case the move is skipped and reported as PortDoesNotExist with no action.
-                if (!PrintUtil.CheckPortExists(matchingPortName))
+                // The port found in Diagnose may no longer exist by the time Fix runs, or may be
+                // the current port, which Diagnose did not report as a mismatch. In either case
+                // the move is skipped and reported as PortDoesNotExist with no action.
+                if (!PrintUtil.CheckPortExists(matchingPortName) || matchingPortName.Equals(pq.PortName, StringComparison.OrdinalIgnoreCase))
                 {
                     matchingPortName = "";
                 }

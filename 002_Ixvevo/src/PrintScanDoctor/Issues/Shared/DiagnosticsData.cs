@@ -216,8 +216,9 @@ namespace Ixvevo.PrintScanDoctor.Issues.Shared
                     diagnosticDataException = ex;
                 }
                 // The final snapshot gets whatever was filled in before the failure, so both
-                // snapshots agree up to that point.
-                this.finalPrintQueueData = this.PrintQueueData.ShallowCopy();
+                // snapshots agree up to that point; it stays the empty record when the failure
+                // came before PrintQueueData was set.
+                this.finalPrintQueueData = this.PrintQueueData?.ShallowCopy() ?? this.finalPrintQueueData;
                 Utils.LoggerUtil.LogException(ex);
             }
             // Pairs with the LogEntry call at the start.

@@ -239,7 +239,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Shared
                                 // "uuid:" prefix, leaving the bare identifier; an id with no text
                                 // after '#' gives an empty id, which the duplicate check then
                                 // rejects.
-                                currentDeviceContainerId = deviceInfo.Id.Split('#')[1];
+                                currentDeviceContainerId = currentDeviceContainerId.Split('#')[1];
                                 currentDeviceContainerId = currentDeviceContainerId.Replace("urn:", "");
                                 currentDeviceContainerId = currentDeviceContainerId.Replace("uuid:", "");
                             }

@@ -130,7 +130,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
         /// <returns>The name of the driver</returns>
         internal static string GetPrinterDriverFromRegistry(string strPrinterName)
         {
-            return ReadRegistryPnpData(strPrinterName, "Printer Driver");
+            return ReadPrintersRegistryData(strPrinterName, "Printer Driver");
         }
 
         /// <summary>
@@ -371,11 +371,11 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
         /// <param name="printQueueList">Optional Print queue list data</param>
         internal static PrintQueue GetDeviceContainerProperties(string printQueueName, List<PrintQueue> printQueueList = null)
         {
-            // When the caller gives no list, a new query runs; a null result from it makes
-            // FirstOrDefault throw.
+            // When the caller gives no list, a new query runs; a null result from it finds no
+            // queue.
             printQueueList = printQueueList ?? GetInstalledPrintQueuesList();
 
-            PrintQueue printQueueData = printQueueList.FirstOrDefault(qData => qData.QueueName == printQueueName);
+            PrintQueue printQueueData = printQueueList?.FirstOrDefault(qData => qData.QueueName == printQueueName);
             if (printQueueData != null)
             {
                 Task<PnpObject> task = Task.Run(new Func<Task<PnpObject>>(
@@ -484,14 +484,18 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                 return false;
             }
 
-            // The counter is never reset on a non-digit, so it counts all digits seen so far
-            // rather than digits in a row; "A1B2" returns true just as "12" does.
+            // The counter starts again at every non-digit, so only digits in a row count; "A1B2"
+            // returns false while "A12" returns true.
             int contiguousDigitsCount = 0;
             foreach (char ch in substring)
             {
                 if (char.IsDigit(ch))
                 {
                     contiguousDigitsCount++;
+                }
+                else
+                {
+                    contiguousDigitsCount = 0;
                 }
 
                 // The test runs after every character, so the method returns as soon as the second
@@ -637,8 +641,8 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                 {
                     // Only the part before the first dot is kept as the hostname, so
                     // "office.local" becomes "office".
-                    hostname = tokens[0].Trim().Split('.')[0];
-                    modelName = tokens[1].Trim();
+                    hostname = tokens[1].Trim().Split('.')[0];
+                    modelName = tokens[0].Trim();
                     // The two parts are told apart only by length: the shorter part is taken as
                     // the hostname. This means a hostname longer than the model name ends up in
                     // the model name.
@@ -1010,7 +1014,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
         /// Some = Model Name 
         /// dnssd.local. = hostname
         /// </param>
-        /// <returns>hostName - the text before the first space or dot, or the text within brackets</returns>
+        /// <returns>hostName - the text within parentheses before the first space or dot, or the text within brackets</returns>
         internal static string ExtractHostNameFromModelName(string modelName)
         {
             LoggerUtil.LogEntry("modelName=" + modelName, "ExtractHostNameFromModelName");
@@ -1023,10 +1027,9 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             {
                 char[] delimiters = { ' ', '.' };
 
-                // When parentheses are present, the hostname is the text before the first space or
-                // dot, which for "Model (host.local)" is the first word of the model name, not the
-                // text in the parentheses.
-                hostName = modelName.Split(delimiters)[0].Trim();
+                // When parentheses are present, the hostname is the text within them before the
+                // first space or dot, so "Model (host.local)" gives "host".
+                hostName = modelName.Split('(', ')')[1].Trim().Split(delimiters)[0];
             }
             else if (modelName.Contains("[") && modelName.Contains("]"))
             {

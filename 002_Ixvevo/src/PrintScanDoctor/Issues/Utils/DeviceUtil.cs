@@ -138,9 +138,8 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             JArray resultArray;
 
             var retJObject = EnableDevice(deviceId, deviceClass);
-            // A null response throws here rather than returning errorCode. An empty object returns
-            // 2.
-            if (!retJObject.HasValues)
+            // A null response or an empty object returns 2, as the status path does.
+            if (retJObject == null || !retJObject.HasValues)
             {
                 return errorCode;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Http;
 using System.Net.NetworkInformation;
-using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using System.Xml;
 using Ixvevo.PrintScanDoctor.Enums;
@@ -46,13 +45,15 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                 while (gg-- > 0)
                 {
                     LoggerUtil.LogInfo("Before ping call..");
-                    Ping ping = new Ping();
-                    PingReply reply = ping.Send(ipOrHostName);
-                    LoggerUtil.LogInfo("After Ping call : " + reply.Status);
-                    if (reply.Status == IPStatus.Success)
+                    using (Ping ping = new Ping())
                     {
-                        isPinging = true;
-                        break;
+                        PingReply reply = ping.Send(ipOrHostName);
+                        LoggerUtil.LogInfo("After Ping call : " + reply.Status);
+                        if (reply.Status == IPStatus.Success)
+                        {
+                            isPinging = true;
+                            break;
+                        }
                     }
                 }
             }
@@ -122,7 +123,6 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
         public static async Task<ICCStatusResponse> GetIccStatusAsync(string uri)
         {
             LoggerUtil.LogEntry("uri=" + uri);
-            uri = "https://" + uri;
             var iccResponse = new ICCStatusResponse();
             iccResponse.apiResultCode = ICCResponseCode.Failed.ToString();
 
@@ -130,6 +130,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             {
                 return iccResponse;
             }
+            uri = "https://" + uri;
 
             string result = null;
 
@@ -168,7 +169,10 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             }
             finally
             {
-                if (string.IsNullOrEmpty(iccResponse.iccStatus) && string.IsNullOrEmpty(iccResponse.failureReason))
+                // An internal error set above is kept; otherwise a reply with neither state nor
+                // details is a failure.
+                if (string.IsNullOrEmpty(iccResponse.iccStatus) && string.IsNullOrEmpty(iccResponse.failureReason)
+                    && iccResponse.apiResultCode != ICCResponseCode.FailedInternalError.ToString())
                 {
                     iccResponse.apiResultCode = ICCResponseCode.Failed.ToString();
                 }
@@ -247,10 +251,9 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
         private static HttpClient GetHttpClient()
         {
-            // The handler takes the same accept-all check, for runtimes whose HttpClient does not consult ServicePointManager.
+            // Devices answer with self-signed certificates, so this client's own handler accepts
+            // them; the check of every other connection in the process stays as it is.
             HttpClient httpClient = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (message, cer, ch, eex) => true });
-            ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback
-                        (delegate (object S, X509Certificate cer, X509Chain ch, System.Net.Security.SslPolicyErrors eex) { return true; });
 
             return httpClient;
         }

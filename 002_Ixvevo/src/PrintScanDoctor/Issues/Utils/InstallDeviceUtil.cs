@@ -54,8 +54,8 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
             try
             {
-                ipAddress = ipAddress.Trim();
-                UUId = UUId.Trim();
+                ipAddress = ipAddress?.Trim() ?? string.Empty;
+                UUId = UUId?.Trim() ?? string.Empty;
                 // The UUID is lowercased here because later matching compares it against
                 // lowercased registry values with Contains.
                 UUId = UUId.ToLower();
@@ -93,7 +93,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                     // CheckPrintQueueExistsAsync.
                     var checkTask = Task.Run(async () => await CheckPrintQueueExistsAsync(queueName, 150000, token), token);
                     bool completed = checkTask.Wait(150000, token);
-                    if (checkTask.Result)
+                    if (completed && checkTask.Result)
                     {
                         // Read queueName only after the check, because the check may have replaced
                         // it with the real queue name of a WSD or partial match.
@@ -306,8 +306,8 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             {
                 updateStopWatch.Stop();
                 // An HP or Hewlett driver name is reported as success whatever the update outcome
-                // was.
-                if (true == driverName.ToLower().Contains("hp") || driverName.ToLower().Contains("hewlett"))
+                // was; a driver name never read is no such name.
+                if (!string.IsNullOrEmpty(driverName) && (true == driverName.ToLower().Contains("hp") || driverName.ToLower().Contains("hewlett")))
                 {
                     isDriverUpdateSuccess = true;   // On-Premise healing
                 }
@@ -351,7 +351,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                 // the ContainerID.
                 if (false == string.IsNullOrEmpty(UUId))
                 {
-                    printerKey = registrySubKeys.Find(key => RegistryUtil.GetRegistryValue(printEnumRegPath + key, "ContainerID").ToLower().Contains(UUId));
+                    printerKey = registrySubKeys.Find(key => RegistryUtil.GetRegistryValue(printEnumRegPath + key, "ContainerID").ToLower().Contains(UUId.ToLower()));
                 }
 
                 if (string.IsNullOrEmpty(printerKey) && false == string.IsNullOrEmpty(ipAddress))

@@ -484,8 +484,9 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             }
 
             // The port is reassigned only when it differs from the current port, ignoring case;
-            // when they match, the method returns false even though nothing failed.
-            if (!newPortName.ToLower().Equals(diagnosticsData.PrintQueueData.PortName.ToLower()))
+            // when they match, the queue is already on it and the method returns true.
+            portsetSuccess = newPortName.ToLower().Equals(diagnosticsData.PrintQueueData.PortName.ToLower());
+            if (!portsetSuccess)
             {
                 portsetSuccess = SetPrinterPort(diagnosticsData.PrintQueueData, newPortName);
                 string resultinfo = ">>" + diagnosticsData.PrintQueueData.PortName + ">>" + newPortName;

@@ -286,7 +286,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
             // The stored format is count + "#" + date as dd/MM/yyyy. For example, a count of 3
             // becomes "3#" followed by the day, month and year. The date uses the local clock.
-            string diagonoseAndFixRunCountInfo = diagonoseAndFixRunCount + "#" + DateTime.Now.ToString("dd/MM/yyyy");
+            string diagonoseAndFixRunCountInfo = diagonoseAndFixRunCount + "#" + DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
             LoggerUtil.LogInfo("printQueueName=" + printQueueName + ", diagonoseAndFixRunCountInfo=" + diagonoseAndFixRunCountInfo);
 
@@ -313,7 +313,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             bool result = false;
 
             // This uses the same "count#dd/MM/yyyy" format as the run count info.
-            string diagonoseAndFixSuccessInfo = diagonoseAndFixSuccessCount + "#" + DateTime.Now.ToString("dd/MM/yyyy");
+            string diagonoseAndFixSuccessInfo = diagonoseAndFixSuccessCount + "#" + DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
             LoggerUtil.LogInfo("printQueueName=" + printQueueName + ", diagonoseAndFixSuccessInfo=" + diagonoseAndFixSuccessInfo);
 

@@ -446,6 +446,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             try
             {
                 extractSuccess = CommonUtil.ExtractArchive(downloadedArchiveName, out extractedFolderName);
+                if (!extractSuccess) throw new Exception("Extracting the archive failed.");
             }
             catch (Exception ex)
             {

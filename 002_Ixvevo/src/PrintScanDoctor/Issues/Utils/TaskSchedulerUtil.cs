@@ -416,7 +416,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             {
                 // The day is compared as dd/MM/yyyy text in local time. The saved value must use
                 // exactly this format, with leading zeros, or it never matches.
-                string todayDate = DateTime.Now.ToString("dd/MM/yyyy");
+                string todayDate = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 LoggerUtil.LogEntry("todayDate : " + todayDate);
 
                 if (lastSavedDay == todayDate)
@@ -445,7 +445,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
                 // When parsing fails, registeredDateTime is DateTime.MinValue, so the elapsed days
                 // become very large rather than zero. The property must be in dd/MM/yyyy form.
-                if (!DateTime.TryParseExact(response.TaskProperties.RegisteredDateTime, "dd/MM/yyyy", System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.AssumeLocal, out DateTime registeredDateTime))
+                if (!DateTime.TryParseExact(response.TaskProperties.RegisteredDateTime, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal, out DateTime registeredDateTime))
                 {
                     LoggerUtil.LogInfo("The Registered Date and time is not in the input format");
                 }

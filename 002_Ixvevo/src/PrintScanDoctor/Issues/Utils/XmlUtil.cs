@@ -263,19 +263,19 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             LogEntry();
             string resourceUri = string.Empty;
             //Check for hardware name of eth0 or wifi0
-            string hwdName = adapter.Descendants(io + hardwareConfig).Descendants(dd + "Name").FirstOrDefault().Value;
+            string hwdName = adapter.Descendants(io + hardwareConfig).Descendants(dd + "Name").FirstOrDefault()?.Value ?? string.Empty;
             LogInfo("hwdName=" + hwdName);
             if (hwdName.ToLower().Equals(eth0) || hwdName.ToLower().Equals(wifi0))
             {
                 //Check for DeviceConnectivityPortType of ethernet or wifiEmbedded or wifiAccessory
-                string portType = adapter.Descendants(io + hardwareConfig).Descendants(dd + "DeviceConnectivityPortType").FirstOrDefault().Value;
+                string portType = adapter.Descendants(io + hardwareConfig).Descendants(dd + "DeviceConnectivityPortType").FirstOrDefault()?.Value ?? string.Empty;
                 LogInfo("DeviceConnectivityPortType=" + portType);
                 // Only "ethernet" is compared without regard to case. The two wifi port types have
                 // to match exactly.
                 if (portType.ToLower().Equals(ethernet) || portType.Equals(wifiEmbedded) || portType.Equals(wifiAccessory))
                 {
                     //Both eth0, ethernet and wifi0, wifiEmbedded, wifiAccessory are a set
-                    resourceUri = adapter.Descendants(map + "ResourceNode").Descendants(map + "ResourceLink").Descendants(dd + "ResourceURI").FirstOrDefault().Value;
+                    resourceUri = adapter.Descendants(map + "ResourceNode").Descendants(map + "ResourceLink").Descendants(dd + "ResourceURI").FirstOrDefault()?.Value ?? string.Empty;
                     LogInfo("Uri for "+ portType + " type is resourceUri="+resourceUri);
                 }
 
@@ -389,7 +389,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                     // <type>Address descendant under it holds the value, for example IPv4Address.
                     IEnumerable<XElement> address = from el in xElement.Elements(io + "Addresses").Elements(io + ipType + "Addresses").Elements(io+ipType+"Address") select el;
                     ipList.Add(address.Descendants(dd+ipType + "Address").FirstOrDefault().Value);
-                    LogInfo($"Retrieved IP from protocol element is, ipAddress={address}");
+                    LogInfo($"Retrieved IP from protocol element is, ipAddress={ipList.Last()}");
                 }
             }
             catch (Exception e)

@@ -30,8 +30,7 @@ namespace Ixvevo.Bridge.Client.SDKs.WindowsRegistrySDK.JsonObjects
         /// <param name="inKeyPath">Key Path of the wanted registry key subkey as a string</param>
         public ReadRegistrySubKeysRequest(string inKeyPath)
         {
-            // The name recorded in errors is ReadRegistryValuesRequest, not this type's own name.
-            const string methodName = nameof(ReadRegistryValuesRequest);
+            const string methodName = nameof(ReadRegistrySubKeysRequest);
             var utilHelper = new UtilHelper(SystemInformationEventSource.Log as IHsaEventSource, WindowsRegistryServiceErrors.ErrorMessages);
 
             // Null or empty paths throw before the request reaches the helper.
