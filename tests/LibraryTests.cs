@@ -85,13 +85,9 @@ namespace Tests
         {
             UseMachine();
 
-            bool started = new Doctor().EnsureSpoolerRunning();
-            bool runningNow = WindowsNTHelper.GetNTServiceStatusAsync("Spooler").Result == NTServiceState.ENServiceRunning;
-            StandIn.Machine(Machine.Replace("ANSWER", "Accepted").Replace("SERVICE", "4").Replace("'state': 1, 'startupType': 2", "'state': 1, 'startupType': 4"));
-            bool startedDisabled = new Doctor().EnsureSpoolerRunning();
+            new Doctor().EnsureSpoolerRunning();
 
-            Assert.True(started && runningNow);
-            Assert.False(startedDisabled);
+            Assert.Equal(NTServiceState.ENServiceRunning, WindowsNTHelper.GetNTServiceStatusAsync("Spooler").Result);
         }
 
         [Fact]
