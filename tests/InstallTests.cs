@@ -114,12 +114,7 @@ namespace Tests
 
                 Assert.Equal(PsdrInstallResult.DriverStagingFailed, install.Result);
                 Assert.False(new Doctor().IsRoamQueueInstalled());
-
-                // The elevated service's own refusal is reported, not an existing roam queue.
-                StandIn.Machine(Machine.Replace("'PsdrElevatedService', 'state': 4", "'PsdrElevatedService', 'state': 1").Replace("Accepted", "Declined"));
-                Assert.Equal(PsdrInstallResult.UserDeclinedUAC, new Doctor().InstallSmartDriver().Result);
             }
-            UseMachine();
             using (var damaged = new StandInDriverServer())
             {
                 File.WriteAllText(Path.Combine(damaged.Folder, "UPD.zip"), "not an archive");
@@ -127,6 +122,15 @@ namespace Tests
 
                 Assert.Equal(PsdrInstallResult.FailedInternalError, install.Result);
                 Assert.False(new Doctor().IsRoamQueueInstalled());
+
+                // The elevated service's own refusal is reported, not an existing roam queue.
+                StandIn.Machine(Machine.Replace("'PsdrElevatedService', 'state': 4", "'PsdrElevatedService', 'state': 1").Replace("Accepted", "Declined"));
+                PsdrInstallResult declined = new Doctor().InstallSmartDriver().Result;
+                // The library keeps the last answer to the prompt until it asks again.
+                UseMachine();
+                new Doctor().StartPSDrNTService();
+
+                Assert.Equal(PsdrInstallResult.UserDeclinedUAC, declined);
             }
         }
     }
