@@ -1,5 +1,5 @@
 // Stand-in replacement for the Lextm.SharpSnmpLib package, which NuGet does not serve here.
-// It holds only the members ElnoNia calls (Common.cs, Program.2.cs) and does the real work:
+// It holds only the members ElnoNia calls (Common.cs, uio/SnmpOverHttp.cs) and does the real work:
 // BER encoding of SNMP v2c get and set requests and parsing of the messages a device sends back.
 using System;
 using System.Collections.Generic;
