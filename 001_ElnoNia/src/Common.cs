@@ -13,7 +13,7 @@ using static ElnoNia.Common;
 
 namespace ElnoNia
 {
-    #region Commond Functions
+    #region Common Functions
     public static class Common
     {
         public static string lang = "en";

@@ -87,7 +87,7 @@ namespace ElnoNia
 
 		private void CheckUpdates()
 		{
-			bool bUpdateAvailable = UpdateService.IsUpdateAvialable();
+			bool bUpdateAvailable = UpdateService.IsUpdateAvailable();
 
 			if (bUpdateAvailable == true)
 			{
@@ -98,15 +98,14 @@ namespace ElnoNia
 				{
 					string strUrl = "";
 					string strPath = "";
-					string strDevicesCsv = "";
-					strDevicesCsv = KnownFolders.GetDownloadPath();
+					string strDownloadPath = KnownFolders.GetDownloadPath();
 
 					using (SaveFileDialog SaveDialogWindow = new SaveFileDialog())
 					{
 						SaveDialogWindow.Filter = "Executables (*.exe)|*.exe";
 						SaveDialogWindow.FilterIndex = 2;
 						SaveDialogWindow.RestoreDirectory = true;
-						SaveDialogWindow.InitialDirectory = strDevicesCsv;
+						SaveDialogWindow.InitialDirectory = strDownloadPath;
 						SaveDialogWindow.FileName = "ElnoNia.Setup.exe"; // setup file
 
 						if (SaveDialogWindow.ShowDialog() == DialogResult.OK)

@@ -25,7 +25,7 @@ namespace ElnoNia
         /// True when the published version is newer than this program's. An unset address, an
         /// unreachable server or an unreadable version gives false, so the program runs on.
         /// </summary>
-        public static bool IsUpdateAvialable()
+        public static bool IsUpdateAvailable()
         {
             try
             {

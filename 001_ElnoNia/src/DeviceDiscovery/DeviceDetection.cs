@@ -4,7 +4,6 @@ using ElnoNia.DeviceDiscovery.USB;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Serialization;
@@ -138,18 +137,13 @@ namespace ElnoNia.DeviceDiscovery
                         dr[2] = hpDevice.HostName;    //Printer Name
                         // The row starts with an empty secure password, which staff fill in before
                         // registering.
-                        dr[3] = new NetworkCredential("", "").SecurePassword; //Passsord
+                        dr[3] = new NetworkCredential("", "").SecurePassword; //Password
                         dr[4] = hpDevice.ModelName;   //Printer Model name
                         dr[5] = "";                   //Status
                         dr[6] = "";                    //Reason
                         Common.dtGBLPrinterInput.Rows.Add(dr);
                     }
                 }
-            }
-
-            if (_allDiscoveredDevices != null)
-            {
-                int count = _allDiscoveredDevices.Count;
             }
         }
 
@@ -164,13 +158,10 @@ namespace ElnoNia.DeviceDiscovery
         {
             try
             {
-                Stopwatch stopwatch = new Stopwatch();
-                stopwatch.Start();
                 PrintScanDoctor printScanDoctor = new PrintScanDoctor();
                 // The result is read by StartDeviceDetection on another thread once the task has
                 // finished; if discovery throws, it stays null.
                 this._discoveredOnlineDevices = printScanDoctor.DiscoverOnlinePrinters();
-                stopwatch.Stop();
             }
             catch (Exception)
             {
@@ -182,7 +173,7 @@ namespace ElnoNia.DeviceDiscovery
         /// When the name resolves to several IPv4 addresses, the last one in the list wins; a
         /// failed lookup gives an empty string.
         /// </summary>
-        private static string ConvertoToIPv4(string printerIPAddress)
+        private static string ConvertToIPv4(string printerIPAddress)
         {
             if (string.IsNullOrEmpty(printerIPAddress))
             {

@@ -34,6 +34,6 @@ namespace ElnoNia.DeviceDiscovery.USB
         public string szSerialNumber;
         public ushort usProductID;
         public ushort usVendorID;
-        public bool bIsLemd;
+        public bool bIsLedm;
     }
 }

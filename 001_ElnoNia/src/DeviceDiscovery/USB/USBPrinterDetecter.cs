@@ -24,7 +24,7 @@ namespace ElnoNia.DeviceDiscovery.USB
                     _usbPrinters.Add(new DeviceClass
                     {
                         DetectMethod = "USB",
-                        DeviceType = usbDevice.bIsLemd ? "LEDM" : "",
+                        DeviceType = usbDevice.bIsLedm ? "LEDM" : "",
                         ModelName = usbDevice.szDeviceName,
                         SerialNumber = usbDevice.szSerialNumber,
                         FullSerialNumber = usbDevice.szSerialNumber,

@@ -312,7 +312,7 @@ namespace ElnoNia.DeviceDiscovery.USB
                                     device.usVendorID = NodeConnection.DeviceDescriptor.idVendor;
                                     device.szManufacturer = manufacturer;
                                     device.szSerialNumber = serialNumber;
-                                    device.bIsLemd = bIsLedmPrinter;
+                                    device.bIsLedm = bIsLedmPrinter;
                                     m_deviceList.Add(device);
                                 }
                             }
@@ -401,7 +401,7 @@ namespace ElnoNia.DeviceDiscovery.USB
                     {
                         // nConfigBytes is the byte count the driver returned for the whole request
                         // structure, not only the descriptor bytes.
-                        bFoundPrinterInterface = GetPrintInterface(configDescriptor.data, (int)nConfigBytes, out bIsLedmPrinter);
+                        bFoundPrinterInterface = GetPrintInterface(configDescriptor.data, nConfigBytes, out bIsLedmPrinter);
                     }
                 }
                 catch (Exception)

@@ -7,7 +7,7 @@ namespace ElnoNia.DeviceDiscovery.USB
     /// <summary>
     /// Pairs a device path with its descriptive string.
     /// </summary>
-    internal class GARDENO
+    internal class DevicePathInfo
     {
         public string DevicePath { get; set; }
         public string DeviceString { get; set; }
