@@ -5,6 +5,7 @@ namespace Ixvevo.PrintScanDoctor.Issues
 	using Enums;
 	using Ixvevo.PrintScanDoctor.Issues.Utils;
     using Ixvevo.PrintScanDoctor.Issues.Shared;
+    using Ixvevo.Bridge.Client.SDKs.WindowsNTSDK;
 
     /// <summary>
     /// Base for each check. Diagnose and Fix return the accumulated info objects; subclasses fill
@@ -66,12 +67,12 @@ namespace Ixvevo.PrintScanDoctor.Issues
 
             // Compares the state read during diagnosis, not the one just refreshed above, so a fix
             // entry is recorded only when diagnosis reported the spooler not running (a known
-            // state other than "Running"); its status comes from the fresh read, where 4 is
-            // treated as started.
+            // state other than "Running"); its status comes from the fresh read, where a running
+            // spooler counts as started.
             if (!string.IsNullOrEmpty(diagnosticsData.PrintSubSystem.spoolerState) &&
                     !diagnosticsData.PrintSubSystem.spoolerState.Equals("Running"))
             {
-                UpdateFixResultInfo((currentStatus == 4), DetectedProblemId.SpoolerNotRunning, FixActionId.StartSpoolerService);
+                UpdateFixResultInfo((currentStatus == NTServiceState.ENServiceRunning), DetectedProblemId.SpoolerNotRunning, FixActionId.StartSpoolerService);
             }
         }
 

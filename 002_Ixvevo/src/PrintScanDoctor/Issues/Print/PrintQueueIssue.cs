@@ -51,7 +51,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
 
                 // Bit 0 alone decides the paused state; the other bits are checked separately
                 // below, so a paused and jammed queue is reported as both.
-                if ((printerStatus & 0x00000001) == (int)(PrinterState.Paused))
+                if ((printerStatus & (int)PrinterState.Paused) == (int)PrinterState.Paused)
                 {
                     isPrinterPaused = true;
                     diagnosticsData.PrintQueueData.isPrinterPaused = "true";

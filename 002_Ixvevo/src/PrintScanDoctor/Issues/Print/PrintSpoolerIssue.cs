@@ -13,8 +13,8 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
     class PrintSpoolerIssue : Issue
     {
         /// <summary>
-        /// Kept between Diagnose and Fix; if Diagnose never ran it stays 0, and unless Auto equals
-        /// 0, Fix then tries to set it.
+        /// Kept between Diagnose and Fix; if Diagnose never ran it stays 0, which is not Auto, so
+        /// Fix then tries to set it.
         /// </summary>
         internal UInt64 spoolerServiceStartupType;
 
@@ -41,7 +41,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
                 this.spoolerServiceStartupType = ServiceUtil.GetServiceStartupType(ServiceName.Spooler);
                 this.diagnosticsData.PrintSubSystem.spoolerServiceStartUpType = ServiceStartupType.GetTypeName(spoolerServiceStartupType);
                 LoggerUtil.LogInfo($"Check spooler service start type {spoolerServiceStartupType}");
-                if ((spoolerServiceStartupType != (ulong)ServiceStartupType.Auto))
+                if ((spoolerServiceStartupType != ServiceStartupType.Auto))
                 {
                     UpdateDiagnoseResultInfo(DetectedProblemId.SpoolerServiceStartupTypeNotAuto);
                 }
@@ -67,9 +67,9 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
             SetFixResult(FixResult.Success);
             try
             {
-                if ((spoolerServiceStartupType != (ulong)ServiceStartupType.Auto))
+                if ((spoolerServiceStartupType != ServiceStartupType.Auto))
                 {
-                    var isStartupTypeSet = ServiceUtil.SetServiceStartupType(ServiceName.Spooler, (UInt64)ServiceStartupType.Auto);
+                    var isStartupTypeSet = ServiceUtil.SetServiceStartupType(ServiceName.Spooler, ServiceStartupType.Auto);
                     LoggerUtil.LogInfo($"Set spooler service start type {isStartupTypeSet}");
                     UpdateFixResultInfo(isStartupTypeSet, DetectedProblemId.SpoolerServiceStartupTypeNotAuto, FixActionId.SetSpoolerServiceStartupTypeAuto);
                 }

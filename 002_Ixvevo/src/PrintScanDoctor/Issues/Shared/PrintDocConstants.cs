@@ -163,7 +163,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Shared
         public bool issueFound { get; set; }
         public string detectedProblems { get; set; }
         public string diagnoseResult { get; set; }
-        public string printQresolutionDetailsueueType { get; set; }
+        public string printQueueType { get; set; }
         public string fixResult { get; set; }
         /// <summary>
         /// Kept as a string here, while the driver record stores its elapsed times as ints.
@@ -180,7 +180,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Shared
             issueFound = false;
             detectedProblems = String.Empty;
             diagnoseResult = String.Empty;
-            printQresolutionDetailsueueType = String.Empty;
+            printQueueType = String.Empty;
             fixResult = String.Empty;
             diagnosticsAPITimeElapsed = String.Empty;
             diagnoseApiFailureErrorContext = String.Empty;

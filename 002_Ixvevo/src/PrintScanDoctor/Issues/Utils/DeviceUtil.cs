@@ -57,11 +57,11 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             int resultStatus = retJObject["resultStatus"].ToObject<int>();
             // A result status of 2 means the id was not found. In that case the out list stays
             // null.
-            if (resultStatus != 2)
+            if (resultStatus != errorCode)
             {
                 deviceStatusList = new List<DeviceStatusInfo>();
 
-                var resultStringElements = (JToken)((JToken)retJObject["resultStrings"]).ToObject<JArray>();
+                var resultStringElements = retJObject["resultStrings"].ToObject<JArray>();
                 foreach (JToken tempJson in resultStringElements.Children())
                 {
                     string info = tempJson.ToObject<string>();
@@ -269,7 +269,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
             if (!IsDevNodeRetryDone)
             {
-                while ((resultStatus = DeviceUtil.GetDeviceStatusList(deviceHWId, "printer", out printerClassDeviceStatus)) == 2)
+                while ((resultStatus = DeviceUtil.GetDeviceStatusList(deviceHWId, "printer", out printerClassDeviceStatus)) == errorCode)
                 {
                     Task.Delay(5000).Wait();
                     totalElapsedTime += 5000;

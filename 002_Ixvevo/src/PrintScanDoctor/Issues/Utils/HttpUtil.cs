@@ -253,9 +253,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
         {
             // Devices answer with self-signed certificates, so this client's own handler accepts
             // them; the check of every other connection in the process stays as it is.
-            HttpClient httpClient = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (message, cer, ch, eex) => true });
-
-            return httpClient;
+            return new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (message, cer, ch, eex) => true });
         }
     }
 }
